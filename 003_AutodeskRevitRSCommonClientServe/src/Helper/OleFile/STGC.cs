@@ -1,0 +1,35 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices.ComTypes;
+using System;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.Locks;
+using Autodesk.Dorvanex;
+using Autodesk.Dorvanex.Diagnostics;
+using Autodesk.Dorvanex.Configuration;
+using Autodesk.Revit.RS.Common.ClientServer.Helper.Exceptions;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.ServiceModel.Channels;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
+using Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage;
+using Autodesk.C4R.Model.Common.Properties;
+using Autodesk.C4R.Model.Common.Settings;
+using Autodesk.Revit.RS.Common.Client.Helper;
+
+namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
+{
+    /// <summary>
+    /// Flags to define const variables in COM interface for StorageOleFile.
+    /// These mapped to STGC in "objbase.h" or "objidl.h".
+    /// </summary>
+    public enum STGC
+    {
+        /// <summary>
+        /// These are bit flags passed to IStorage.Commit and may be combined.
+        /// </summary>
+        STGC_DEFAULT = 0,
+        STGC_OVERWRITE = 1,
+        STGC_ONLYIFCURRENT = 2,
+        STGC_DANGEROUSLYCOMMITMERELYTODISKCACHE = 4,
+        STGC_CONSOLIDATE = 8,
+    }
+}

@@ -1,0 +1,34 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices.ComTypes;
+using System;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.Locks;
+using Autodesk.Dorvanex;
+using Autodesk.Dorvanex.Diagnostics;
+using Autodesk.Dorvanex.Configuration;
+using Autodesk.Revit.RS.Common.ClientServer.Helper.Exceptions;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.ServiceModel.Channels;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
+using Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage;
+using Autodesk.C4R.Model.Common.Properties;
+using Autodesk.C4R.Model.Common.Settings;
+using Autodesk.Revit.RS.Common.Client.Helper;
+
+namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
+{
+    /// <summary>
+    /// Flags to define const variables in COM interface for StorageOleFile.
+    /// </summary>
+    public enum STGFMT
+    {
+        /// <summary>
+        /// These values are passed to the native storage open and create calls. Values 1 and 2 are
+        /// not defined here.
+        /// </summary>
+        STGFMT_STORAGE = 0,
+        STGFMT_FILE = 3,
+        STGFMT_ANY = 4,
+        STGFMT_DOCFILE = 5,
+    }
+}

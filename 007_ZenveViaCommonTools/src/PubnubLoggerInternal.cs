@@ -1,0 +1,52 @@
+namespace ZenveVia.Common.Tools
+{
+    using System;
+    using System.Net.NetworkInformation;
+    using PubnubApi;
+    using ZenveVia.Common.Tools.Logging;
+
+    /// <summary>
+    /// Forwards PubNub library log text to the shared logger.
+    /// </summary>
+    internal class PubnubLoggerInternal : IPubnubLog
+    {
+        private readonly PubnubLogger logger;
+
+        public PubnubLoggerInternal(PubnubLogger logger)
+        {
+            this.logger = logger;
+        }
+
+        public void WriteToLog(string logText)
+        {
+            // On a request timeout line, it pings an external host to tell network loss from a
+            // service problem.
+            if (logText.Contains("**WP7 OnPubnubWebRequestTimeout**"))
+            {
+                this.logger.Write("Heartbeat timeout detected. Run ping 8.8.8.8", Splat.LogLevel.Info);
+                Ping();
+            }
+            
+            this.logger.Write(logText, Splat.LogLevel.Info);
+        }
+
+        private bool Ping()
+        {
+            try
+            {
+                var pingSender = new Ping();
+                this.logger.Write("Start ping 8.8.8.8", Splat.LogLevel.Info);
+                // Synchronous ping on the logging thread; it blocks until the reply or the default
+                // timeout.
+                var reply = pingSender.Send("8.8.8.8");
+                this.logger.Write($"Ping reply: {reply?.Status}, {reply?.Address}, {reply?.RoundtripTime}", Splat.LogLevel.Info);
+                return reply?.Status == IPStatus.Success;
+            }
+            catch (Exception ex)
+            {
+                this.logger.Write("Exception during GET google.com: " + ex.Message, Splat.LogLevel.Error);
+                return false;
+            }
+        }
+    }
+}
