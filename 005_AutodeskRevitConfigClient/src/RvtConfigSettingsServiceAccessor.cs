@@ -101,9 +101,8 @@ namespace Autodesk.Revit.Config.Client
         {
             return new HttpClientWrapper(
                 new HttpClient(
-                    new WebRequestHandler
+                    new HttpClientHandler
                     {
-                        CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.Default),
                         AutomaticDecompression = DecompressionMethods.None
                     }));
         }
@@ -147,7 +146,7 @@ namespace Autodesk.Revit.Config.Client
         private static IAsyncPolicy<HttpResponseWrapper> GetCallTimeoutPolicy()
         {
             // Set Timeout for execution
-            return Policy.TimeoutAsync<HttpResponseWrapper>(timeout: 10, timeoutStrategy: TimeoutStrategy.Optimistic, onTimeoutAsync: (context, timespan, task) =>
+            return Policy.TimeoutAsync<HttpResponseWrapper>(seconds: 10, timeoutStrategy: TimeoutStrategy.Optimistic, onTimeoutAsync: (context, timespan, task) =>
             {
                 return task?.ContinueWith((t) =>
                 {

@@ -7,15 +7,15 @@ using System.Diagnostics;
 namespace Autodesk.Dorvanex.Diagnostics
 {
     /// <summary>
-    /// Console logger that writes every level, optionally coloured per level; it passes no metrics
-    /// log to the base class.
+    /// Console logger that writes every level, optionally coloured per level; it passes no write
+    /// handler to the base class, so messages go to WriteInternal.
     /// </summary>
     public class ConsoleLog : AbstractLog
 	{
         public ConsoleLog(string name) : this(name, useColor: true)
         { }
 
-        public ConsoleLog(string name, bool useColor) : base(name, metrics: null)
+        public ConsoleLog(string name, bool useColor) : base(name, writeHandler: null)
         {
             this.useColor = useColor;
         }
