@@ -10,7 +10,7 @@ namespace Autodesk.Dorvanex
     {
         public static ApplicationServices Instance { get; } = new ApplicationServices();
 
-        public static IExecutionContext Context { get; } = new ExecutionContext();
+        public static IExecutionContext Context { get; } = new UnityExecutionContext();
 
         /// <summary>
         /// Creates the application through the root context's container, registers it there and

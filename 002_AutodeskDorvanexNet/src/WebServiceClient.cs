@@ -1,4 +1,7 @@
 using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Autodesk.Dorvanex.Caching;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.Dorvanex.Net.Http;
@@ -83,6 +86,67 @@ namespace Autodesk.Dorvanex.Net
         }
 
         protected IWebServiceClientConfig Configuration { get; set; }
+
+        /// <summary>
+        /// Sends one request: raises BeforeRequest, marshals the request, signs it with the given
+        /// signer (else the default one) and the client's credentials, sends it with the configured
+        /// retries through the provider's client, unmarshals the response (error bodies included),
+        /// and raises AfterResponse. A request that asks for it is answered from, or kept in, the
+        /// object cache.
+        /// </summary>
+        protected async Task<TResponse> InvokeAsync<TRequest, TResponse>(TRequest request,
+            IMarshaller<TRequest, IRequestMetadata> requestMarshaller,
+            IMarshaller<HttpResponseMessage, TResponse> responseMarshaller,
+            IWebServiceRequestSigner signer = null,
+            CancellationToken cancellationToken = default(CancellationToken))
+            where TRequest : WebServiceRequest
+            where TResponse : WebServiceResponse
+        {
+            Guard.IsNull(request, nameof(request));
+            using (var context = Context.CreateChildContext())
+            {
+                request.Metadata.Context = context;
+                InitializeLogItem(context.GetLogItem());
+                OnRaiseBeforeRequestEvent(context, request);
+
+                var metadata = await requestMarshaller.MarshalAsync(request).ConfigureAwait(false);
+                metadata.Endpoint = metadata.Endpoint ?? Configuration.GetEndpoint();
+                await (signer ?? DefaultSigner).SignAsync(metadata, Configuration, Credentials.GetFixedCredentials()).ConfigureAwait(false);
+
+                string cacheKey = null;
+                if (ObjectCache != null && (request.CacheResponse || request.UseCachedResponse))
+                {
+                    var keys = new RestServiceRequestKeyGenerator();
+                    cacheKey = request.CachePerUser ? keys.GeneratePerUserKey(metadata, context) : keys.GenerateKey(metadata);
+                    var cached = request.UseCachedResponse ? ObjectCache.Get<TResponse>(cacheKey) : null;
+                    if (cached != null)
+                    {
+                        OnRaiseAfterResponseEvent(context, cached);
+                        return cached;
+                    }
+                }
+
+                var requestId = request.Metadata.RequestId ?? Guid.NewGuid().ToString();
+                metadata.Headers.Remove("x-ads-request-id");
+                var client = (_provider ?? new HttpClientProvider(Configuration, metadata.Endpoint, null)).GetHttpClient();
+                var httpResponse = await client.SendWithRetryAsync(async () =>
+                {
+                    var message = await new HttpRequestMarshaller(requestId).MarshalAsync(metadata).ConfigureAwait(false);
+                    message.SetExecutionContext(context);
+                    return message;
+                }, HttpCompletionOption.ResponseContentRead, Configuration.RetryOptions, cancellationToken).ConfigureAwait(false);
+
+                var response = await responseMarshaller.MarshalAsync(httpResponse).ConfigureAwait(false);
+                response.Request = request;
+                if (cacheKey != null && request.CacheResponse && httpResponse.IsSuccessStatusCode)
+                {
+                    ObjectCache.Set(cacheKey, response, request.CachedResponseExpiration);
+                }
+
+                OnRaiseAfterResponseEvent(context, response);
+                return response;
+            }
+        }
 
         protected virtual void OnRaiseBeforeRequestEvent(IExecutionContext context, WebServiceRequest request)
         {

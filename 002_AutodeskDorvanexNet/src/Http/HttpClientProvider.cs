@@ -1,5 +1,3 @@
-using Autodesk.Dorvanex.Logging;
-using Autodesk.Dorvanex.Net.Http.Handlers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -66,15 +64,9 @@ namespace Autodesk.Dorvanex.Net.Http
 
         protected virtual System.Net.Http.HttpClient CreateHttpClient()
         {
-            var handler = new WebRequestHandler
-            {
-                CachePolicy = new System.Net.Cache.RequestCachePolicy(_configuration.ClientCachingLevel)
-            };
-            if (_configuration.ReadWriteTimeout != null)
-            {
-                // A TimeSpan over int.MaxValue milliseconds (about 24.8 days) overflows this cast.
-                handler.ReadWriteTimeout = (int)_configuration.ReadWriteTimeout.Value.TotalMilliseconds;
-            }
+            // net10 has no per-handler cache policy or read/write timeout; the overall Timeout
+            // handler still bounds each call.
+            var handler = new HttpClientHandler();
 
             // Optimization for performance: Configure service point for endpoint only once after its first request
             if (!ServicePointConfigured.ContainsKey(_configuration.ServiceName))
@@ -88,7 +80,7 @@ namespace Autodesk.Dorvanex.Net.Http
             return CreateHttpClient(handler);
         }
 
-        private System.Net.Http.HttpClient CreateHttpClient(WebRequestHandler httpMsgHandler)
+        private System.Net.Http.HttpClient CreateHttpClient(HttpClientHandler httpMsgHandler)
         {
             // Guard.IsTrue throws when its condition holds, so this rejects configs with both
             // Batch and StatisticalTimeout enabled.

@@ -1,5 +1,3 @@
-using Autodesk.Dorvanex.Exceptions;
-using Autodesk.Dorvanex.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -139,7 +139,7 @@ namespace Autodesk.Dorvanex.Net.Http
                                                                                () => new RateEntry());
             _timeoutHistory = new List<long>(_stabilizationSampleSize);
             _stabilizationSampleSize = configuration.StabilizationSampleSize;
-            _stabilizationThreshold = configuration.StabilizationSampleSize;
+            _stabilizationThreshold = configuration.StabilizationThreshold;
             _resampleTimeout = configuration.ResampleTimeout.Value;
             _minimumTimeout = configuration.MinimumTimeout.Value;
             MetricsName = configuration.Name;

@@ -282,7 +282,9 @@ namespace Autodesk.Dorvanex.Net.Http
 				// On AWS the regular DNS Host Name returns an internal name, which
 				// is not super helpful in a logstash environment. Let's use the local hostname
 				// as the origin server if we can determine that we're on AWS.
-				var metaRequest = WebRequest.Create("http://169.254.169.254/latest/meta-data/local-hostname");
+				// The metadata host is the appSettings value "MetadataServiceHost", else the AWS
+				// instance metadata address.
+				var metaRequest = WebRequest.Create($"http://{System.Configuration.ConfigurationManager.AppSettings["MetadataServiceHost"] ?? "169.254.169.254"}/latest/meta-data/local-hostname");
 				// The metadata call is capped at 1000 ms, so a host that does not answer adds
 				// about one second before falling back.
 				metaRequest.Timeout = 1000;

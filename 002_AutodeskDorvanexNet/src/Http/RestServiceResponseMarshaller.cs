@@ -5,7 +5,6 @@ using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -48,7 +48,7 @@ namespace Backend.Tests.Dorvanex
         [Fact]
         public void ARootContextStartsWithTheNullCaches()
         {
-            using var context = new ExecutionContext();
+            using var context = new UnityExecutionContext();
 
             Assert.IsType<NullCache>(context.GetObjectCache());
             Assert.IsType<NullCache>(context.GetDeepObjectCache());
@@ -58,7 +58,7 @@ namespace Backend.Tests.Dorvanex
         [Fact]
         public void TryRegisterLeavesAnExistingRegistrationAlone()
         {
-            using var context = new ExecutionContext();
+            using var context = new UnityExecutionContext();
             var container = context.Container;
 
             Assert.False(container.TryRegisterType<IObjectCache, InMemoryCache>(new ContainerControlledLifetimeManager()));

@@ -34,7 +34,7 @@ namespace Backend.Tests.Dorvanex
         [Fact]
         public void LogItemsAndMetricsAreWrittenThroughTheContextLogger()
         {
-            using var root = new ExecutionContext();
+            using var root = new UnityExecutionContext();
             using var child = root.CreateChildContext();
             var item = child.GetLogItem();
             LogItem.GlobalProperties["origin_server"] = "test-host";

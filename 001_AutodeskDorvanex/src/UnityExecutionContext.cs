@@ -9,16 +9,16 @@ namespace Autodesk.Dorvanex
     /// sees its parent's registrations and keeps its own; each context has its own log item, and
     /// its container resolves <see cref="IExecutionContext"/> to the context itself.
     /// </summary>
-    public class ExecutionContext : IExecutionContext
+    public class UnityExecutionContext : IExecutionContext
     {
-        public ExecutionContext() : this(new UnityContainer(), null)
+        public UnityExecutionContext() : this(new UnityContainer(), null)
         {
             Container.RegisterInstance<ILog>(null, new ConsoleLog("Dorvanex"));
             Container.RegisterInstance<IMetricsLog>(null, new LogMetricsLog(this.GetLogger()));
             this.InitializeCaching();
         }
 
-        private ExecutionContext(IUnityContainer container, IExecutionContext parent)
+        private UnityExecutionContext(IUnityContainer container, IExecutionContext parent)
         {
             Container = container;
             Parent = parent;
@@ -30,7 +30,7 @@ namespace Autodesk.Dorvanex
 
         public IExecutionContext Parent { get; }
 
-        public IExecutionContext CreateChildContext() => new ExecutionContext(Container.CreateChildContainer(), this);
+        public IExecutionContext CreateChildContext() => new UnityExecutionContext(Container.CreateChildContainer(), this);
 
         public void Dispose() => Container.Dispose();
     }

@@ -1,0 +1,13 @@
+namespace Autodesk.Dorvanex.Net
+{
+    /// <summary>
+    /// How the waits between retries grow.
+    /// </summary>
+    public enum RetryStrategyType
+    {
+        NoRetry,
+        ExponentialBackoff,
+        Fixed,
+        Progressive
+    }
+}
