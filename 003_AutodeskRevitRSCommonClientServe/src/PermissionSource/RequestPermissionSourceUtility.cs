@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
-using Autodesk.Revit.RS.Common.ClientServer.PermissionSource.Exceptions;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.PermissionSource
 {

@@ -1,5 +1,3 @@
-using Autodesk.C4R.Model.Common.Properties;
-using Autodesk.C4R.Model.Common.Settings;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 {
     [JsonArray]
     [CollectionDataContract(Name = "ElementPermissionRequestList", Namespace = ModelConst.mDataContractNamespace)]
-    public class ElementPermissionRequestList : List<ElementPermissionRequest>, System.ICloneable
+    public class ElementPermissionRequestList : List<ElementPermissionRequest>, global::System.ICloneable
     {
         public ElementPermissionRequestList()
         {

@@ -131,6 +131,6 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <summary>
         /// A static variable that represents the invalid episode GUID.
         /// </summary>
-        private static EpisodeGuid sInvalid = new EpisodeGuid(new GUIDValue(System.Guid.Empty));
+        private static EpisodeGuid sInvalid = new EpisodeGuid(new GUIDValue(global::System.Guid.Empty));
     }
 }

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Autodesk.Revit.RS.Common.Shared.Util;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 {

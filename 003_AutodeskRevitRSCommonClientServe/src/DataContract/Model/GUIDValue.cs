@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using Autodesk.Revit.RS.Common.Shared.Util;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 {
@@ -25,7 +24,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// Constructor with GUID parameter.
         /// </summary>
         /// <param name="GUID">The GUID value.</param>
-        public GUIDValue(System.Guid GUID)
+        public GUIDValue(global::System.Guid GUID)
         {
             mGuid = GUID;
         }
@@ -44,13 +43,13 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
             // The string must begin with the "GUID" label, and the first 4 characters are dropped
             // unchecked. The rest must be in a format that Guid.Parse accepts, or it throws
             // FormatException.
-            mGuid = System.Guid.Parse(guidString.Remove(0, Label.Length));
+            mGuid = global::System.Guid.Parse(guidString.Remove(0, Label.Length));
         }
 
         public bool isValid()
         {
             // The empty GUID is the only invalid value, and it is also the default of this struct.
-            return mGuid != System.Guid.Empty;
+            return mGuid != global::System.Guid.Empty;
         }
 
         /// <summary>
@@ -67,7 +66,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <returns>GUIDValue</returns>
         public static GUIDValue NewGUIDValue()
         {
-            return new GUIDValue(System.Guid.NewGuid());
+            return new GUIDValue(global::System.Guid.NewGuid());
         }
 
         /// <summary>
@@ -81,7 +80,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <summary>
         /// Gets the member of GUID.
         /// </summary>
-        public System.Guid GUID
+        public global::System.Guid GUID
         {
             get { return mGuid; }
         }
@@ -89,7 +88,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <summary>
         /// Serialize function, used to serialize themselves.
         /// </summary>
-        public void serialize(System.IO.BinaryWriter writer)
+        public void serialize(global::System.IO.BinaryWriter writer)
         {
             byte[] bytes = mGuid.ToByteArray();
             // Writes exactly 16 bytes in Guid.ToByteArray order, which is the order deserialize
@@ -100,16 +99,16 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <summary>
         /// Deserialize function, used to deserialize themselves.
         /// </summary>
-        public void deserialize(System.IO.BinaryReader reader)
+        public void deserialize(global::System.IO.BinaryReader reader)
         {
             byte[] bytes = reader.ReadBytes(GUIDBufferLength);
             // A short read at the end of the stream returns fewer bytes rather than throwing, so
             // the check turns that into EndOfStreamException.
             if (bytes == null || bytes.Length < GUIDBufferLength)
             {
-                throw new System.IO.EndOfStreamException();
+                throw new global::System.IO.EndOfStreamException();
             }
-            mGuid = new System.Guid(bytes);
+            mGuid = new global::System.Guid(bytes);
         }
 
 
@@ -151,7 +150,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
             byte[] ocGUIDBytes = mGuid.ToByteArray();
             byte[] otherGUIDBytes = other.GUID.ToByteArray();
             // Compares bytes in ToByteArray order, not in Guid.CompareTo order, so the resulting
-            // sort can differ from System.Guid ordering. The difference of two bytes lies between
+            // sort can differ from global::System.Guid ordering. The difference of two bytes lies between
             // -255 and 255.
             for (int ii = 0; ii < GUIDBufferLength; ii++)
             {
@@ -196,11 +195,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// A GUID member.
         /// </summary>
         [DataMember(Name = "Guid")]
-        private System.Guid mGuid;
+        private global::System.Guid mGuid;
 
         /// <summary>
         /// The member of invalid GUIDValue.
         /// </summary>
-        private static GUIDValue sInvalid = new GUIDValue(System.Guid.Empty);
+        private static GUIDValue sInvalid = new GUIDValue(global::System.Guid.Empty);
     }
 }

@@ -82,15 +82,14 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
          }
          else
          {
-            // Orders by major, then by minor. The result is a raw difference, which can overflow
-            // when the operands are far apart, for example near Int32.MaxValue.
+            // Orders by major, then by minor.
             if (Version.Major == other.Version.Major)
             {
-               return Version.Minor - other.Version.Minor;
+               return Version.Minor.CompareTo(other.Version.Minor);
             }
             else
             {
-               return Version.Major - other.Version.Major;
+               return Version.Major.CompareTo(other.Version.Major);
             }
          }
       }

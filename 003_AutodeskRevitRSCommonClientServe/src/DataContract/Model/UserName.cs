@@ -84,7 +84,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 
          // Serialize name in .net native unsigned 2 bytes per char encoding
          // Prepend name by name length in characters (1*255 bytes)
-         System.Diagnostics.Debug.Assert((mName.Length.Equals(mName.ToCharArray().Length)));
+         global::System.Diagnostics.Debug.Assert((mName.Length.Equals(mName.ToCharArray().Length)));
          writer.Write((byte)mName.Length);
          writer.Write(mName.ToCharArray());
       }

@@ -59,7 +59,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
          if ((object)userId == null)
             throw new ArgumentNullException("userId");
          if (!userId.isValid())
-            throw new System.ArithmeticException();
+            throw new global::System.ArithmeticException();
 
          // Ids are list positions, so any valid id below Size is present.
          return (userId.asShort() < mIdToNameList.Count);

@@ -87,12 +87,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
          if (other == null)
             return (1);
 
-         // Subtraction gives the sign of the comparison; very large values of opposite sign could
-         // overflow.
          if (Major == other.Major)
-            return (Minor - other.Minor);
+            return (Minor.CompareTo(other.Minor));
 
-         return (Major - other.Major);
+         return (Major.CompareTo(other.Major));
       }
    }
 

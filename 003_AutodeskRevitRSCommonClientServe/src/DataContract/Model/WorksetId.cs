@@ -94,7 +94,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
          mId = reader.ReadInt32();
       }
 
-      public override Boolean Equals(System.Object obj)
+      public override Boolean Equals(global::System.Object obj)
       {
          WorksetId other = obj as WorksetId;
          return ((other != null) && mId.Equals(other.mId));

@@ -89,7 +89,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
       /// Only another WorksetPermissionId can be equal, even when a base PermissionId holds the
       /// same GUID.
       /// </summary>
-      public override Boolean Equals(System.Object obj)
+      public override Boolean Equals(global::System.Object obj)
       {
          WorksetPermissionId other = obj as WorksetPermissionId;
          return ((other != null) && base.Equals(other));

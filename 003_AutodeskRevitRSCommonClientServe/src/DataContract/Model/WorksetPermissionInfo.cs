@@ -64,7 +64,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
       }
 
 
-      public override Boolean Equals(System.Object obj)
+      public override Boolean Equals(global::System.Object obj)
       {
          WorksetPermissionInfo other = obj as WorksetPermissionInfo;
          return ((other != null) && base.Equals(other));

@@ -113,7 +113,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
          return (mPermRcd.CompareTo(other.mPermRcd));
       }
 
-      public override Boolean Equals(System.Object obj)
+      public override Boolean Equals(global::System.Object obj)
       {
          WorksetPermissionRecord other = obj as WorksetPermissionRecord;
          return ((other != null) 

@@ -20,8 +20,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess
       ///   model data access tokens
       /// </summary>
       public static readonly ModelDataAccessToken ModelDataAccessNoUpdateToken =
-         new ModelDataAccessToken(new GUIDValue(new System.Guid("00000000-0000-0000-0000-000000000001")),
-                                  new EpisodeGuid(new GUIDValue(new System.Guid("00000000-0000-0000-0000-000000000001"))));
+         new ModelDataAccessToken(new GUIDValue(new global::System.Guid("00000000-0000-0000-0000-000000000001")),
+                                  new EpisodeGuid(new GUIDValue(new global::System.Guid("00000000-0000-0000-0000-000000000001"))));
 
       /// <summary>
       ///   A value used to generate access tokens.
@@ -79,7 +79,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess
 
       public virtual void deserialize(BinaryReader reader)
       {
-         AccessGuid.deserialize(reader);
+         // AccessGuid is a struct property: read into a copy, then store it back.
+         var accessGuid = AccessGuid;
+         accessGuid.deserialize(reader);
+         AccessGuid = accessGuid;
       }
 
       /// <summary>
@@ -94,7 +97,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess
          return (AccessGuid.CompareTo(other.AccessGuid));
       }
 
-      public override Boolean Equals(System.Object obj)
+      public override Boolean Equals(global::System.Object obj)
       {
          ModelDataAccessToken other = obj as ModelDataAccessToken;
          return ((other != null) ? (AccessGuid.Equals(other.AccessGuid)) : false);

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Autodesk.C4R.Model.Common.Properties;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken
 {

@@ -179,7 +179,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.Castle
             string typeName = parts[0].Trim();
             string assemblyName = parts[1].Trim();
             var assembly = GetAssembly(assemblyName);
-            GetType(attribute, assembly, typeName);
+            var type = GetType(attribute, assembly, typeName);
+            // A component type without a parameterless constructor is checked once every type is
+            // known, in VerifyDelays.
+            if (attribute.Name == "type" && type.GetConstructor(EmptyArgs) == null)
+                Delayed[attribute] = type;
         }
 
         /// <summary>

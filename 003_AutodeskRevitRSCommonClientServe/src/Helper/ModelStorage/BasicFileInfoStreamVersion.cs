@@ -1,10 +1,7 @@
 using System.IO;
 using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.ApplicationServices;
+using static Autodesk.Dorvanex.ApplicationServices;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.ExceptionHandling;
-using Autodesk.C4R.Model.Common.Properties;
-using Autodesk.C4R.Model.Common.Settings;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage
 {

@@ -1,6 +1,4 @@
 using System.IO;
-using Autodesk.C4R.Model.Common.Properties;
-using Autodesk.C4R.Model.Common.Settings;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage
 {

@@ -1,5 +1,4 @@
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.C4R.Model.Common.Properties;
 using System.IO;
 using System.Runtime.InteropServices.ComTypes;
 

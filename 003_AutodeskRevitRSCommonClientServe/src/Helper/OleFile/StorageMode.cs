@@ -11,8 +11,6 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Channels;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage;
-using Autodesk.C4R.Model.Common.Properties;
-using Autodesk.C4R.Model.Common.Settings;
 using Autodesk.Revit.RS.Common.Client.Helper;
 
 namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile

@@ -38,7 +38,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions
         {
             // The default argument is null, so an instance built without an inspector would add
             // null here.
-            clientRuntime.MessageInspectors.Add(MsgInspector);
+            clientRuntime.ClientMessageInspectors.Add(MsgInspector);
         }
 
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)

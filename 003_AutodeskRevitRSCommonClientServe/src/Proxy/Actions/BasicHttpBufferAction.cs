@@ -47,8 +47,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions
 
             // These behaviors are added once per cached factory, so every channel from it gets the
             // header inserter.
-            channelFactory.Endpoint.Behaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
-            channelFactory.Endpoint.Behaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
 
         }
 

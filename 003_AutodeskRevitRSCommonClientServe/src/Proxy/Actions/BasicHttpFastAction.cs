@@ -51,9 +51,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions
 
             // Specific customizations for BasicHttpFastAction
 
-            channelFactory.Endpoint.Behaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
             // Adds the parameter inspector to every client operation when the channel is built.
-            channelFactory.Endpoint.Behaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
         }
         #endregion
 

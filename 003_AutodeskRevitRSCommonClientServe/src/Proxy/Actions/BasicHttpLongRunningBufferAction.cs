@@ -64,8 +64,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions
 
             // Each call adds new behavior instances; the inserter and inspector are not shared
             // between factories.
-            channelFactory.Endpoint.Behaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
-            channelFactory.Endpoint.Behaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new AuthHeaderBehavior(new AuthHeaderInserter()));
+            channelFactory.Endpoint.EndpointBehaviors.Add(new OAuthDataParameterBehavior(new OAuthDataParameterInspector()));
         }
         #endregion
 

@@ -31,9 +31,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions
         /// </summary>
         public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
         {
-            foreach (ClientOperation op in clientRuntime.Operations)
+            foreach (ClientOperation op in clientRuntime.ClientOperations)
             {
-                op.ParameterInspectors.Add(paramInspector);
+                op.ClientParameterInspectors.Add(paramInspector);
             }
         }
 

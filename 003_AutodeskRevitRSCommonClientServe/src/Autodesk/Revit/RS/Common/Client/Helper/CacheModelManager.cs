@@ -111,15 +111,15 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                             }
                             streamMeta.Seek(i, SeekOrigin.Current);
 
-                            long offset = 0;
-                            // When earlier entries exist, the last 8 bytes before the slot hold
-                            // that earlier entry's resource offset, and writing resumes there.
-                            // This replaces the earlier entry's serialized list and everything
-                            // after it.
-                            if (i > 0)
+                            // An existing slot holds the offset where its resource list starts, and
+                            // writing resumes there, replacing that list and everything after it.
+                            // A slot past the last entry starts at the end of the resource file.
+                            long offset = streamRes.Length;
+                            if (streamMeta.Position < streamMeta.Length)
                             {
-                                streamMeta.Seek(-sizeof(long), SeekOrigin.Current);
+                                streamMeta.Seek(entryLen - sizeof(long), SeekOrigin.Current);
                                 offset = br.ReadInt64();
+                                streamMeta.Seek(-entryLen, SeekOrigin.Current);
                             }
                             if (offset > streamRes.Length)
                             {
@@ -265,7 +265,7 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                                 // of the entry, which becomes the new end of the version file.
                                 streamMeta.Seek(guidLen, SeekOrigin.Current);
                                 long offset = br.ReadInt64();
-                                streamMeta.Seek(-guidLen, SeekOrigin.Current);
+                                streamMeta.Seek(-entryLen, SeekOrigin.Current);
                                 if (offset > streamRes.Length)
                                 {
                                     // should not happen but just to be safe; if we fail to seek, we wipe out everything
