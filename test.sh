@@ -3,4 +3,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+# The storage tests' S3 server (npm package s3rver).
+if [ ! -d tests/s3/node_modules/s3rver ]; then
+  (cd tests/s3 && npm ci --no-audit --no-fund --loglevel=error)
+fi
 dotnet test Backend.sln "$@"

@@ -14,16 +14,17 @@ using System.Threading.Tasks;
 using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
-using Amazon.S3.IO;
 using Amazon.S3.Transfer;
 
 using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.Http;
+using Autodesk.Dorvanex.Net;
 using Autodesk.Dorvanex.Net.Http;
 using Autodesk.RevitServer.Storage.Configuration;
 
 using Microsoft.Practices.TransientFaultHandling;
+using RetryPolicy = Microsoft.Practices.TransientFaultHandling.RetryPolicy;
+using HttpClientFactory = System.Net.Http.HttpClientFactory;
 
 namespace Autodesk.RevitServer.Storage.S3
 {
@@ -78,7 +79,7 @@ namespace Autodesk.RevitServer.Storage.S3
             // Shared by every instance and by all URI-based calls. Headers-only reads below leave
             // the body on this client's connection until it is copied or disposed.
             _client = HttpClientFactory.Create(
-                                new WebRequestHandler(),
+                                new HttpClientHandler(),
                                 new HttpDiagnosticHandler("S3DataStorage", Log));
         }
 
@@ -383,7 +384,7 @@ namespace Autodesk.RevitServer.Storage.S3
                                         Log.WarnFormat("GetFileAsync (HTTP): CorrelationId = {0}, The file may not have been uploaded properly, the MD5 hash was calculated twice and yielded the same value which did not match the remote MD5.", correlationId);
                                         // Ends as a 500, not as a retry trigger like the
                                         // AmazonS3Exception below.
-                                        throw Exceptions.HttpRequestStatus(HttpStatusCode.InternalServerError);
+                                        throw new HttpRequestStatusException(HttpStatusCode.InternalServerError);
                                     }
 
                                     lastMD5 = cachedMD5;
@@ -423,7 +424,7 @@ namespace Autodesk.RevitServer.Storage.S3
 
                 // This path leaves the target file in place. Only the general catch below deletes
                 // it.
-                throw Exceptions.HttpRequestStatus(response.StatusCode);
+                throw new HttpRequestStatusException(response.StatusCode);
             }
             catch (Exception exception)
             {
@@ -471,7 +472,7 @@ namespace Autodesk.RevitServer.Storage.S3
             {
                 return ExtractMD5(response) != null;
             }
-            throw Exceptions.HttpRequestStatus(response.StatusCode);
+            throw new HttpRequestStatusException(response.StatusCode);
         }
 
         private static byte[] ComputeFileMD5(string filePath)
@@ -691,7 +692,7 @@ namespace Autodesk.RevitServer.Storage.S3
 
             Log.DebugFormat("DeleteStreamAsync (AWSSDK): ProjectId = {0}, ModelId = {1}, Key = {2}", request.ProjectId, request.ModelId, request.Key);
 
-            // The S3FileInfo delete is synchronous, so it runs on the thread pool. Cancellation is
+            // The delete is waited on synchronously, so it runs on the thread pool. Cancellation is
             // checked once, just before the delete.
             await Task.Factory.StartNew(() =>
                 {
@@ -699,10 +700,8 @@ namespace Autodesk.RevitServer.Storage.S3
                     string bucket = GetBucketName(request);
                     string key = CreateKey(request.ProjectId, request.ModelId, request.Key);
 
-                    S3FileInfo fileInfo = new S3FileInfo(s3Client, bucket, key);
-
                     cancellationToken.ThrowIfCancellationRequested();
-                    fileInfo.Delete();
+                    s3Client.DeleteObjectAsync(bucket, key, cancellationToken).GetAwaiter().GetResult();
                 }, cancellationToken).ConfigureAwait(false);
         }
 
@@ -733,7 +732,7 @@ namespace Autodesk.RevitServer.Storage.S3
                 // exception is rethrown.
                 if (response != null)
                 {
-                    throw Exceptions.HttpRequestStatus(response.StatusCode);
+                    throw new HttpRequestStatusException(response.StatusCode);
                 }
 
                 throw;
@@ -875,7 +874,11 @@ namespace Autodesk.RevitServer.Storage.S3
 
             // A new client is created on every call. Callers that do not dispose it leave it to
             // the garbage collector.
-            var s3Client = new AmazonS3Client(credentials, RegionEndpoint.GetBySystemName(systemName));
+            // A configured service URL (an S3-compatible server) replaces the region's AWS endpoint.
+            var serviceUrl = StorageConfiguration.Section.S3.Region.ServiceUrl;
+            var s3Client = string.IsNullOrEmpty(serviceUrl)
+                ? new AmazonS3Client(credentials, RegionEndpoint.GetBySystemName(systemName))
+                : new AmazonS3Client(credentials, new AmazonS3Config { ServiceURL = serviceUrl, ForcePathStyle = true, AuthenticationRegion = systemName });
             return s3Client;
         }
 
@@ -910,7 +913,7 @@ namespace Autodesk.RevitServer.Storage.S3
                     _credentials = new BasicAWSCredentials(config.Credentials.AccessKey, config.Credentials.SecretKey);
                     break;
                 case S3CredentialType.Environment:
-                    _credentials = new AppConfigAWSCredentials();
+                    _credentials = new EnvironmentVariablesAWSCredentials();
                     break;
                 case S3CredentialType.InstanceProfile:
                     _credentials = new InstanceProfileAWSCredentials();
