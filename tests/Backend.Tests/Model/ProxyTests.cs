@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Backend.Tests.Model
 {
+    [Collection("ModelService")]
     public class ProxyTests
     {
         private const string AliveReply =

@@ -19,11 +19,7 @@ namespace Backend.Tests.Storage
 
         public S3Server()
         {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Backend.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
+            var root = TestRoot.Repository;
             var start = new ProcessStartInfo("node")
             {
                 ArgumentList = { Path.Combine(root, "tests", "s3", "server.js"), data, Port.ToString(), "models", "other" },

@@ -15,6 +15,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         Server = 1,
 
         [EnumMember]
-        Cloud = 2
+        Cloud = 2,
+
+        [EnumMember]
+        Temporary = 3
     }
 }

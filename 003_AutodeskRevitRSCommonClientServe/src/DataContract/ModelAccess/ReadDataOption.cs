@@ -33,6 +33,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess
         /// 1 megabyte of data sent.
         /// </summary>
         [EnumMember]
-        FullRevisionsVerbose = 3
+        FullRevisionsVerbose = 3,
+
+        [EnumMember]
+        AllResources = 4
     }
 }
