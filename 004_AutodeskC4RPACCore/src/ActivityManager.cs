@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Dorvanex;
 using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.Http;
 using Autodesk.Extensions;
 using System.IO;
 using System.Net.Http;

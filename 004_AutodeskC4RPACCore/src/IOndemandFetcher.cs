@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken;
-using Autodesk.Revit.RS.Common.ClientServer.DataContract.StorageInfo;
-using Autodesk.Dorvanex.Error;
 
 namespace Autodesk.C4R.PAC.Core
 {

@@ -9,8 +9,6 @@ using Autodesk.Revit.Config.Client;
 using Autodesk.Revit.RS.Common.Client.Helper;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions;
-using Autodesk.Revit.RS.Common.ClientServer.Proxy.Model;
-using Autodesk.Revit.RS.PAC.Common;
 using Microsoft.Practices.TransientFaultHandling;
 
 namespace Autodesk.C4R.PAC.Core

@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.ApplicationServices;
+using static Autodesk.Dorvanex.ApplicationServices;
 using Autodesk.C4R.AdWebServicesInterop;
 using Autodesk.Dorvanex.Diagnostics;
 using Autodesk.Revit.RS.Common.ClientServer.Proxy;
 using Autodesk.Revit.RS.Common.ClientServer.Proxy.Actions;
-using Autodesk.Revit.RS.Common.ClientServer.Proxy.Model;
 using Autodesk.Revit.RS.Common.ClientServer.ServiceContract.Model;
 
 namespace Autodesk.C4R.PAC.Core

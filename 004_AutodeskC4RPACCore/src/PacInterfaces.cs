@@ -18,7 +18,8 @@ namespace Autodesk.C4R.PAC.Core
         CloseModel,
         BeginSync,
         EndSync,
-        RequestStream
+        RequestStream,
+        EstablishConnection
     };
 
     /// <summary>

@@ -9,6 +9,9 @@ namespace Autodesk.C4R.PAC.Core
     {
         public static readonly string DefaultRegion = "US";
 
+        // The model service is called with HTTP POST, request type 1 of the sign-in service.
+        private const int SoapPostRequestType = 1;
+
         /// <summary>
         /// Method to get the service endpoint
         /// </summary>
@@ -31,7 +34,7 @@ namespace Autodesk.C4R.PAC.Core
 
             // The OAuth header is set on the endpoint's buffered action before the proxy is
             // requested for that same endpoint.
-            PacAuth.Instance.UpdateOAuthHeader(action);
+            PacAuth.Instance.UpdateOAuthHeader(action, SoapPostRequestType);
 
             return ProxyProvider.Instance.GetBufferedProxy<IModelService>(endpointElement);
         }
@@ -48,7 +51,7 @@ namespace Autodesk.C4R.PAC.Core
 
             // The OAuth header is set on the endpoint's streamed action before the proxy is
             // requested for that same endpoint.
-            PacAuth.Instance.UpdateOAuthHeader(action);
+            PacAuth.Instance.UpdateOAuthHeader(action, SoapPostRequestType);
 
             return ProxyProvider.Instance.GetStreamedProxy<IModelService>(endpointElement);
         }

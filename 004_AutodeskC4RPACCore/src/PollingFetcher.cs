@@ -467,7 +467,8 @@ namespace Autodesk.C4R.PAC.Core
 					// through HandleModelRollback.
 					readDataResult = HandleModelRollback(modelIdentity, cacheMetadata, underlyingVersionUrn, out accessToken);
 				}
-				catch (QuotaExceededException)
+				// The WCF client of net10 reports the quota as the inner exception of a CommunicationException.
+				catch (CommunicationException quota) when (quota.InnerException is QuotaExceededException)
 				{
 					// Logs the underlying version urn when there is one, and otherwise the
 					// computed end version.

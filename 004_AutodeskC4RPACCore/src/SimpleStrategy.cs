@@ -1,5 +1,5 @@
 using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.ApplicationServices;
+using static Autodesk.Dorvanex.ApplicationServices;
 using Autodesk.Dorvanex.Diagnostics;
 
 namespace Autodesk.C4R.PAC.Core

@@ -7,7 +7,8 @@ namespace CloudService
     /// <summary>
     /// One HttpListener on the settings' loopback URL, serving: the model service
     /// (/ModelService2015/ModelService.svc/&lt;binding&gt;), signed resource files (/resources/),
-    /// the cloud settings JSON (/settings).
+    /// the cloud settings JSON (/settings), the gateway REST calls (/gateway/) and the PubNub relay
+    /// (/pubnub/).
     /// </summary>
     public sealed class CloudHost : IDisposable
     {
@@ -15,6 +16,8 @@ namespace CloudService
         private readonly CloudSettings settings;
         private readonly ModelService modelService;
         private readonly ResourceSigner resources;
+        private readonly Gateway gateway;
+        private readonly PubnubRelay relay = new PubnubRelay();
 
         public CloudHost(CloudSettings settings)
         {
@@ -22,6 +25,7 @@ namespace CloudService
             var data = new DataFolder(settings.DataFolder);
             resources = new ResourceSigner(settings, data);
             modelService = new ModelService(settings, data, resources);
+            gateway = new Gateway(settings, data);
             listener.Prefixes.Add(settings.Url);
         }
 
@@ -55,6 +59,10 @@ namespace CloudService
                     modelService.Handle(context);
                 else if (path.StartsWith("/resources/"))
                     resources.Handle(context);
+                else if (path.StartsWith("/gateway/"))
+                    gateway.Handle(context);
+                else if (path.StartsWith("/pubnub/"))
+                    relay.Handle(context);
                 else if (path == "/settings")
                     SettingsDocument.Handle(context, settings.BaseUri);
                 else

@@ -177,7 +177,9 @@ namespace CloudService
                 }
             }
 
-            var selected = versions.Where(v => v.Number > from && v.Number <= request.RequestedVersionTo.Version.Version).ToList();
+            // A session for a version URN reads up to that version.
+            var to = Gateway.ParseVersionUrn(request.SessionToken.ModelVersionUrn)?.Number ?? int.MaxValue;
+            var selected = versions.Where(v => v.Number > from && v.Number <= request.RequestedVersionTo.Version.Version && v.Number <= to).ToList();
             var map = new ModelDataResourceMap();
             if (selected.Count == 0)
             {

@@ -18,6 +18,8 @@ namespace CloudService
                 Console.WriteLine($"Cloud stand-in serving {settings.DataFolder} at {settings.Url}");
                 Console.WriteLine($"  model service  {settings.Url}ModelService2015/ModelService.svc/basichttpbuffer (and basichttpstream)");
                 Console.WriteLine($"  settings JSON  {settings.Url}settings");
+                Console.WriteLine($"  gateway        {settings.Url}gateway/");
+                Console.WriteLine($"  PubNub relay   {settings.Url}pubnub/");
                 Console.WriteLine($"  sign-in token  {settings.Token} for user {settings.UserId}");
                 Console.WriteLine("Press Ctrl+C to stop.");
                 var stop = new ManualResetEventSlim();

@@ -36,7 +36,7 @@ namespace Autodesk.C4R.PAC.Core.Application
 
         private void InitializePubnubNotificationClient(IExecutionContext context)
         {
-            PacConfigClient pacConfigClient = PacConfigClient.Instance;
+            IPacConfigClient pacConfigClient = PacConfigClient.Instance;
             // The single-region endpoint for the default region, passed alongside the per-region
             // map below.
             Dorvanex.Configuration.EndpointElement endpoint = pacConfigClient.GetGatewayServiceEndpoint(PacUtils.DefaultRegion);

@@ -7,6 +7,7 @@ namespace Autodesk.C4R.PAC.Core.Polling
   {
     NotSubscribed = 0,
     EventsPresent = 1,
-    EventsAbsent = 2
+    EventsAbsent = 2,
+    Outdated = 3
   }
 }

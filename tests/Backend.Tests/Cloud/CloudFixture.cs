@@ -46,6 +46,31 @@ namespace Backend.Tests.Cloud
 
         public string ModelFolder(Guid model) => Path.Combine(Settings.DataFolder, Project, model.ToString());
 
+        /// <summary>
+        /// A new model in the data folder with the versions of the given one.
+        /// </summary>
+        public Guid CloneModel(Guid model)
+        {
+            var clone = Guid.NewGuid();
+            CopyFolder(ModelFolder(model), ModelFolder(clone));
+            return clone;
+        }
+
+        /// <summary>
+        /// Adds a version with the given resource files to a model; returns its episode.
+        /// </summary>
+        public Guid AddVersion(Guid model, int number, params string[] files)
+        {
+            var episode = Guid.NewGuid();
+            var folder = Path.Combine(ModelFolder(model), $"{number}-{episode}");
+            Directory.CreateDirectory(folder);
+            foreach (var file in files)
+            {
+                File.WriteAllText(Path.Combine(folder, file), $"{file} of version {number}");
+            }
+            return episode;
+        }
+
         private static void CopyFolder(string from, string to)
         {
             foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
@@ -64,11 +89,11 @@ namespace Backend.Tests.Cloud
     }
 
     /// <summary>
-    /// Tests that call the model service share the proxies' static Authorization header, so they run
-    /// one at a time.
+    /// Tests that call the model service share the proxies' static Authorization header and the
+    /// cache service's singletons, so they run one at a time.
     /// </summary>
     [CollectionDefinition("ModelService", DisableParallelization = true)]
-    public class ModelServiceCollection : ICollectionFixture<CloudFixture>
+    public class ModelServiceCollection : ICollectionFixture<PacFixture>
     {
     }
 }

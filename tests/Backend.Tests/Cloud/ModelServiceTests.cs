@@ -25,9 +25,9 @@ namespace Backend.Tests.Cloud
     {
         private readonly CloudFixture cloud;
 
-        public ModelServiceTests(CloudFixture cloud)
+        public ModelServiceTests(PacFixture pac)
         {
-            this.cloud = cloud;
+            cloud = pac.Cloud;
             AuthHeaderInserter.OAuthHeader = "Bearer " + cloud.Settings.Token;
         }
 

@@ -184,30 +184,46 @@ namespace Backend.Tests.Net
         {
             using var server = new LoopbackServer(context =>
             {
-                Thread.Sleep(context.Request.Url.AbsolutePath == "/slow" ? 3000 : 20);
+                // Fast calls vary, so windows differ a little; the slow one is far beyond them.
+                Thread.Sleep(context.Request.Url.AbsolutePath == "/slow" ? 5000 : Random.Shared.Next(10, 40));
                 Text(context, 200, "");
             });
-            var collector = new CapturingCollector();
-            var client = ClientFor(server, c =>
+            // A window without calls has no percentile, so the server is warmed up first and every
+            // window sees calls.
+            using (var warmUp = new HttpClient())
+            {
+                await warmUp.GetAsync(new Uri(server.Uri, "fast"));
+            }
+            HttpClient Client(CapturingCollector collector, int threshold) => ClientFor(server, c =>
             {
                 c.StatisticalTimeout = true;
                 c.StatisticalTimeoutConfiguration = new HttpStatisticalTimeoutConfiguration
                 {
                     Name = "items",
-                    SamplingWindowSize = TimeSpan.FromMilliseconds(100),
+                    SamplingWindowSize = TimeSpan.FromMilliseconds(300),
                     SamplingWindowCount = 1,
                     ResetWindowSize = TimeSpan.FromSeconds(10),
                     ResetWindowCount = 1,
-                    StabilizationSampleSize = 2,
-                    StabilizationThreshold = 90,
+                    StabilizationSampleSize = 3,
+                    StabilizationThreshold = threshold,
                     ResampleTimeout = TimeSpan.FromHours(1),
                     MinimumTimeout = TimeSpan.FromMilliseconds(300),
                     Hook = new StatisticalTimeoutHandlerExecutionHook(new Lazy<IMetricsLog>(() => new LogMetricsLog(new ConsoleLog("metrics"))), "items"),
                     TimeoutStateCollector = collector
                 };
             });
+            // No change of the 99th percentile is below a threshold of 0, so that handler keeps sampling.
+            var neverStable = new CapturingCollector();
+            var sampling = Client(neverStable, 0);
+            for (var until = DateTime.UtcNow.AddSeconds(2); DateTime.UtcNow < until;)
+            {
+                await sampling.GetAsync(new Uri(server.Uri, "fast"));
+            }
+            Assert.True(neverStable.Handler.Sampling);
 
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var collector = new CapturingCollector();
+            var client = Client(collector, 99);
+            var deadline = DateTime.UtcNow.AddSeconds(20);
             while (collector.Handler.Sampling && DateTime.UtcNow < deadline)
             {
                 await client.GetAsync(new Uri(server.Uri, "fast"));

@@ -7,6 +7,7 @@ using Autodesk.Dorvanex.Net;
 using Polly;
 using PubnubApi;
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -143,7 +144,7 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource
                 _pubnubProxy.Subscribe(response.ChannelId);
                 // The mapping is what routes presence events to the right model. Without it,
                 // OnPubNubPresence would ignore this channel.
-                _channelIdModelIdMap.Add(response.ChannelId, modelGuid);
+                _channelIdModelIdMap.TryAdd(response.ChannelId, modelGuid);
                 return true;
             }
             else
@@ -175,7 +176,7 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource
                 if (!string.IsNullOrWhiteSpace(channelId))
                 {
                     _pubnubProxy.Unsubscribe(channelId);
-                    _channelIdModelIdMap.Remove(channelId);
+                    _channelIdModelIdMap.TryRemove(channelId, out _);
                 }
             }
         }
