@@ -19,9 +19,9 @@ namespace ZenveVia.Common.Tools
 
             // Both success and failure carry the captured output lines.
             if (result.IsCompletedCorrectly)
-                return Result.Ok<List<ProcessUtils.OutputEntry>, List<ProcessUtils.OutputEntry>>(result.Lines);
+                return Result.Success<List<ProcessUtils.OutputEntry>, List<ProcessUtils.OutputEntry>>(result.Lines);
             else
-                return Result.Fail<List<ProcessUtils.OutputEntry>, List<ProcessUtils.OutputEntry>>(result.Lines);
+                return Result.Failure<List<ProcessUtils.OutputEntry>, List<ProcessUtils.OutputEntry>>(result.Lines);
         }
 
         public Result<Process> Start(string exePath, IEnumerable<string> parameters)

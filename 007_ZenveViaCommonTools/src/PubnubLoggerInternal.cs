@@ -12,6 +12,9 @@ namespace ZenveVia.Common.Tools
     {
         private readonly PubnubLogger logger;
 
+        // The host pinged on a timeout: the appSettings value "PingHost", else 8.8.8.8.
+        private static string PingHost => System.Configuration.ConfigurationManager.AppSettings["PingHost"] ?? "8.8.8.8";
+
         public PubnubLoggerInternal(PubnubLogger logger)
         {
             this.logger = logger;
@@ -19,11 +22,11 @@ namespace ZenveVia.Common.Tools
 
         public void WriteToLog(string logText)
         {
-            // On a request timeout line, it pings an external host to tell network loss from a
-            // service problem.
+            // On a request timeout line, it pings a host to tell network loss from a service
+            // problem.
             if (logText.Contains("**WP7 OnPubnubWebRequestTimeout**"))
             {
-                this.logger.Write("Heartbeat timeout detected. Run ping 8.8.8.8", Splat.LogLevel.Info);
+                this.logger.Write($"Heartbeat timeout detected. Run ping {PingHost}", Splat.LogLevel.Info);
                 Ping();
             }
             
@@ -35,10 +38,10 @@ namespace ZenveVia.Common.Tools
             try
             {
                 var pingSender = new Ping();
-                this.logger.Write("Start ping 8.8.8.8", Splat.LogLevel.Info);
+                this.logger.Write($"Start ping {PingHost}", Splat.LogLevel.Info);
                 // Synchronous ping on the logging thread; it blocks until the reply or the default
                 // timeout.
-                var reply = pingSender.Send("8.8.8.8");
+                var reply = pingSender.Send(PingHost);
                 this.logger.Write($"Ping reply: {reply?.Status}, {reply?.Address}, {reply?.RoundtripTime}", Splat.LogLevel.Info);
                 return reply?.Status == IPStatus.Success;
             }

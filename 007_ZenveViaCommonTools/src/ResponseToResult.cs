@@ -15,12 +15,12 @@ namespace ZenveVia.Common.Tools
             try
             {
                 response.EnsureSuccessStatusCode();
-                return Result.Ok();
+                return Result.Success();
             }
             catch (System.Exception ex)
             {
                 Log.Error(ex, "Error");
-                return Result.Fail(ex.Message);
+                return Result.Failure(ex.Message);
             }
         }
     }

@@ -20,7 +20,7 @@ namespace ZenveVia.Common.Tools
         /// </summary>
         public static Result<List<OvermindReleaseInfo>, Exception> FilterNewVersions(List<OvermindReleaseInfo> availableReleases, Version currentVersion)
         {
-            return Result.Ok<List<OvermindReleaseInfo>, Exception>(
+            return Result.Success<List<OvermindReleaseInfo>, Exception>(
                 availableReleases.Where(x => x.Version > currentVersion).ToList());
         }
 
@@ -32,7 +32,7 @@ namespace ZenveVia.Common.Tools
         public static Result<List<OvermindReleaseInfo>, Exception> Parse(string text)
         {
             // Trim removes the '\r' left by CRLF line endings before matching.
-            return Result.Ok<List<OvermindReleaseInfo>, Exception>(
+            return Result.Success<List<OvermindReleaseInfo>, Exception>(
                 text.Split('\n')
                     .Select(s => s.Trim())
                     .Where(s => !string.IsNullOrWhiteSpace(s))

@@ -14,8 +14,8 @@ namespace ZenveVia.Common.Tools
         public static Result<DateTime> GetLastBeatFromFileWatchdog(string productName, WatchdogName watchdogName)
         {
             return GetWatchdogFile(productName, watchdogName)
-                .OnSuccess(ReadAllText)
-                .OnSuccess(ParseDateTime);
+                .Bind(ReadAllText)
+                .Bind(ParseDateTime);
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace ZenveVia.Common.Tools
         public static Result WriteBeat(string productName, WatchdogName watchdogName)
         {
             return GetWatchdogFile(productName, watchdogName)
-                .OnSuccess(filename => WriteAllText(filename, DateTime.Now.ToString("O")));
+                .Bind(filename => WriteAllText(filename, DateTime.Now.ToString("O")));
         }
 
         private static Result<string> GetWatchdogFile(string productName, WatchdogName watchdogName)
@@ -39,7 +39,7 @@ namespace ZenveVia.Common.Tools
             {
                 // Leading backslashes are trimmed because Path.Combine discards the earlier parts
                 // when a later part is rooted.
-                return Result.Ok(Path.Combine(
+                return Result.Success(Path.Combine(
                                      Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                      productName,
                                      self.Trim('\\')
@@ -48,7 +48,7 @@ namespace ZenveVia.Common.Tools
             catch (Exception e)
             {
                 Log.Error(e, $"Can't build ProgramDataPath for: {self}");
-                return Result.Fail<string>(e.Message);
+                return Result.Failure<string>(e.Message);
             }
         }
 
@@ -58,22 +58,22 @@ namespace ZenveVia.Common.Tools
             {
                 // A missing file or folder only warns, because no beat has been written yet. Other
                 // errors, including a writer holding the file, are logged as errors.
-                return Result.Ok(FileUtils.ReadAllText(path));
+                return Result.Success(FileUtils.ReadAllText(path));
             }
             catch (DirectoryNotFoundException e)
             {
                 Log.Warning(e, "Watchdog file {file} not found, maybe service hasn't been started yet", path);
-                return Result.Fail<string>(e.Message);
+                return Result.Failure<string>(e.Message);
             }
             catch (FileNotFoundException e)
             {
                 Log.Warning(e, "Watchdog file {file} not found, maybe service hasn't been started yet", path);
-                return Result.Fail<string>(e.Message);
+                return Result.Failure<string>(e.Message);
             }
             catch (Exception e)
             {
                 Log.Error(e, "Error while reading watchdog file {file}", path);
-                return Result.Fail<string>(e.Message);
+                return Result.Failure<string>(e.Message);
             }
         }
 
@@ -90,12 +90,12 @@ namespace ZenveVia.Common.Tools
                     writer.Write(text);
 
                 Log.Debug("Wrote beat {beat} to {path}", text, path);
-                return Result.Ok();
+                return Result.Success();
             }
             catch (Exception e)
             {
                 Log.Error(e, "Error while writing watchdog beat to file {file}", path);
-                return Result.Fail(e.Message);
+                return Result.Failure(e.Message);
             }
         }
 
@@ -103,12 +103,12 @@ namespace ZenveVia.Common.Tools
         {
             try
             {
-                return Result.Ok(DateTime.Parse(str));
+                return Result.Success(DateTime.Parse(str));
             }
             catch (Exception e)
             {
                 Log.Error(e, "Error while parsing datetime str {str} from watchdog file", str);
-                return Result.Fail<DateTime>(e.Message);
+                return Result.Failure<DateTime>(e.Message);
             }
         }
     }

@@ -54,7 +54,7 @@ namespace ZenveVia.Common.Tools
             // Start is attempted only if stop succeeded. Each step gets the full timeout of its
             // own.
             return ServicesUtils.TryStop(serviceController, timeout)
-                .OnSuccess(() => ServicesUtils.TryStart(serviceController, timeout));
+                .Bind(() => ServicesUtils.TryStart(serviceController, timeout));
         }
     }
 }

@@ -19,6 +19,27 @@ namespace PubnubApi
         EXPONENTIAL
     }
 
+    public enum PNLogVerbosity
+    {
+        NONE,
+        BODY
+    }
+
+    public enum PNHeartbeatNotificationOption
+    {
+        None,
+        Failures,
+        All
+    }
+
+    /// <summary>
+    /// Receives the client's log lines when the configuration names one.
+    /// </summary>
+    public interface IPubnubLog
+    {
+        void WriteToLog(string logText);
+    }
+
     public enum PNOperationType
     {
         PNSubscribeOperation,
@@ -46,7 +67,13 @@ namespace PubnubApi
         public string Uuid { get; set; }
         public int PresenceTimeout { get; set; }
         public int PresenceHeartbeatInterval { get; private set; }
-        public string Origin { get; set; }
+        /// <summary>
+        /// The relay; the environment variable PUBNUB_ORIGIN, else the cloud stand-in on loopback.
+        /// </summary>
+        public string Origin { get; set; } = Environment.GetEnvironmentVariable("PUBNUB_ORIGIN") ?? "http://127.0.0.1:8780/pubnub/";
+        public IPubnubLog PubnubLog { get; set; }
+        public PNLogVerbosity LogVerbosity { get; set; }
+        public PNHeartbeatNotificationOption HeartbeatNotificationOption { get; set; }
 
         public PNConfiguration SetPresenceTimeoutWithCustomInterval(int timeout, int interval)
         {
@@ -242,6 +269,7 @@ namespace PubnubApi
                 lock (channels) current = new Dictionary<string, bool>(channels);
                 try
                 {
+                    PNConfig.PubnubLog?.WriteToLog($"Subscribe {string.Join(",", current.Keys)} since {cursor}");
                     var query = $"subscribe?uuid={Uri.EscapeDataString(PNConfig.Uuid ?? "")}&channels={Uri.EscapeDataString(string.Join(",", current.Keys))}&since={cursor}";
                     var answer = JObject.Parse(await Http.GetStringAsync(new Uri(Origin, query)).ConfigureAwait(false));
                     if (!connected)

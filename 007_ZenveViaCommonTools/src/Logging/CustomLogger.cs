@@ -67,6 +67,18 @@ namespace ZenveVia.Common.Tools.Logging
         /// Converts the specified log level.
         /// </summary>
         /// <param name="logLevel">The log level.</param>
+        public void Write(Exception exception, string message, LogLevel logLevel)
+        {
+            if (logLevel < Level)
+                return;
+
+            logger.Write(Convert(logLevel), exception, message);
+        }
+
+        public void Write(string message, Type type, LogLevel logLevel) => Write(message, logLevel);
+
+        public void Write(Exception exception, string message, Type type, LogLevel logLevel) => Write(exception, message, logLevel);
+
         static LogEventLevel Convert(LogLevel logLevel)
         {
             // Levels not listed map to Information.
