@@ -292,7 +292,7 @@ namespace PubnubApi
                         }
                         else if ((string)e["kind"] == "message")
                         {
-                            var result = new PNMessageResult<object> { Channel = channel, Message = e["message"]?.ToString(), Publisher = (string)e["uuid"] };
+                            var result = new PNMessageResult<object> { Channel = channel, Message = e["message"]?.ToString(Newtonsoft.Json.Formatting.None), Publisher = (string)e["uuid"] };
                             Notify(l => l.Message(this, result));
                         }
                     }
