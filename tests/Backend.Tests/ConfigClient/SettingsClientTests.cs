@@ -130,5 +130,32 @@ namespace Backend.Tests.ConfigClient
             Assert.Contains(logger.Messages, m => m.Contains("Fail to pass checksum"));
             Assert.False(wrapper.AcquiredRevitConfiguration());
         }
+    
+        [Fact]
+        public void RefreshKeepsTheOldSettingsWhenTheNewOnesCannotBeHad()
+        {
+            var json = Json;
+            var checksummed = true;
+            using var service = new LoopbackServer(context =>
+            {
+                var body = Encoding.UTF8.GetBytes(json);
+                if (checksummed)
+                {
+                    context.Response.Headers["x-amz-meta-ads-sha512"] = Sha512(json);
+                }
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            });
+            using var client = new Autodesk.C4R.PAC.Core.PacConfigClient();
+            client.Init(service.Uri);
+
+            json = Json.Replace("models-us", "models-new").Replace("gateway.us.test", "gateway.new.test");
+            checksummed = false;
+            client.Refresh();
+            Assert.Equal("gateway.us.test", client.GetGatewayServiceEndpoint("GLOBAL").Host);
+
+            checksummed = true;
+            client.Refresh();
+            Assert.Equal("gateway.new.test", client.GetGatewayServiceEndpoint("GLOBAL").Host);
+        }
     }
 }
