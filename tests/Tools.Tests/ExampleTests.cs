@@ -83,10 +83,11 @@ namespace Tools.Tests
             var cloud = Start("dotnet", $"\"{Path.Combine(Repository, "stubs", "CloudService", "bin", "Debug", "net10.0", "CloudService.dll")}\" \"{settings}\"");
             try
             {
-                for (var i = 0; i < 100 && !Connects(cloudPort); i++)
+                for (var i = 0; i < 200 && !Connects(cloudPort) && !cloud.HasExited; i++)
                 {
                     Thread.Sleep(100);
                 }
+                Assert.True(Connects(cloudPort), "The cloud stand-in did not start: " + (cloud.HasExited ? cloud.StandardError.ReadToEnd() : ""));
                 var example = Start("mono", $"\"{Path.Combine(Repository, "007_ZenveViaCommonTools", "example", "bin", "Debug", "net48", "ToolsExample.exe")}\" \"{work}\"",
                     new Dictionary<string, string> { { "PUBNUB_ORIGIN", $"http://127.0.0.1:{cloudPort}/pubnub/" } });
                 var output = new StringBuilder();
@@ -123,7 +124,10 @@ namespace Tools.Tests
             }
             finally
             {
-                cloud.Kill();
+                if (!cloud.HasExited)
+                {
+                    cloud.Kill();
+                }
                 rollbar.Close();
                 Directory.Delete(work, true);
             }
