@@ -260,12 +260,12 @@ namespace Autodesk.Dorvanex
             var components = query.Split(new[] {'&'}, StringSplitOptions.RemoveEmptyEntries);
             foreach (var c in components)
             {
-                // A pair with no '=' has no second element and throws IndexOutOfRangeException;
-                // text after a second '=' is dropped, as in "a=b=c", which gives value "b".
-                var kvp = c.Split('=');
+                // A pair with no '=' gets an empty value; text after a second '=' stays in the
+                // value, as in "a=b=c", which gives value "b=c".
+                var kvp = c.Split(new[] {'='}, 2);
                 // A repeated name collects its values in one set, so "a=1&a=1" keeps a single "1"
                 // and the value order is not guaranteed.
-                dict.Add(kvp[0], kvp[1]);
+                dict.Add(kvp[0], kvp.Length > 1 ? kvp[1] : string.Empty);
             }
             return dict;
         }

@@ -149,12 +149,6 @@ namespace Microsoft.Practices.TransientFaultHandling
         public static RetryPolicy DefaultExponential { get; } = new RetryPolicy(new CatchAll(),
             new ExponentialBackoff(null, 10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(10), true));
 
-        public static RetryPolicy DefaultFixed { get; } = new RetryPolicy(new CatchAll(),
-            new FixedInterval(null, 10, TimeSpan.FromSeconds(1), true));
-
-        public static RetryPolicy DefaultProgressive { get; } = new RetryPolicy(new CatchAll(),
-            new Incremental(null, 10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1), true));
-
         public RetryPolicy(ITransientErrorDetectionStrategy errorDetectionStrategy, RetryStrategy retryStrategy)
         {
             ErrorDetectionStrategy = errorDetectionStrategy;

@@ -479,7 +479,7 @@ namespace Autodesk.Dorvanex.Net.Http
                         options.Backoff, options.FirstFastRetry);
 
                     retryPolicy = new RetryPolicy(options.TransientErrorDetectionStrategy != null
-                        ? RetryPolicy.DefaultExponential.ErrorDetectionStrategy
+                        ? options.TransientErrorDetectionStrategy
                         : new HttpTransientErrorDetectionStrategy(options), retryStrategy);
                     break;
                 case RetryStrategyType.Fixed:
@@ -489,7 +489,7 @@ namespace Autodesk.Dorvanex.Net.Http
                     retryStrategy = new FixedInterval(null, options.RetryCount, options.RetryInterval, options.FirstFastRetry);
 
                     retryPolicy = new RetryPolicy(options.TransientErrorDetectionStrategy != null
-                        ? RetryPolicy.DefaultFixed.ErrorDetectionStrategy
+                        ? options.TransientErrorDetectionStrategy
                         : new HttpTransientErrorDetectionStrategy(options), retryStrategy);
                     break;
                 case RetryStrategyType.Progressive:
@@ -500,7 +500,7 @@ namespace Autodesk.Dorvanex.Net.Http
                         options.FirstFastRetry);
 
                     retryPolicy = new RetryPolicy(options.TransientErrorDetectionStrategy != null
-                        ? RetryPolicy.DefaultProgressive.ErrorDetectionStrategy
+                        ? options.TransientErrorDetectionStrategy
                         : new HttpTransientErrorDetectionStrategy(options), retryStrategy);
                     break;
                 default:

@@ -85,9 +85,9 @@ namespace Autodesk.Dorvanex.Net.Http
             try
             {
                 response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-                // The filter returning true suppresses the log entry; false or no filter at all
+                // The filter returning false suppresses the log entry; true or no filter at all
                 // keeps it. Metrics below are recorded either way.
-                recordDiagnostics = DiagnosticLogFilter?.Invoke(request, response) != true;
+                recordDiagnostics = DiagnosticLogFilter?.Invoke(request, response) != false;
             }
             catch (Exception ex)
             {

@@ -190,9 +190,10 @@ namespace Autodesk.Dorvanex.Net.Http
 		/// <returns>The value of the requested X-Forwarded-Port header, if it exists; otherwise, -1.</returns>
 		public static int GetXForwardedPort(this HttpRequestHeaders headers)
 		{
-			// A header that is present but not numeric throws instead of returning -1.
+			// A header that is present but not numeric returns -1.
 			int value = -1;
-			return (headers.TryGetValue("X-Forwarded-Port", out value))
+			string text;
+			return (headers.TryGetValue("X-Forwarded-Port", out text) && int.TryParse(text, out value))
 				? value
 				: -1;
 		}

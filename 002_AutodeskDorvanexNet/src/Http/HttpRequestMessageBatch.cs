@@ -183,7 +183,7 @@ namespace Autodesk.Dorvanex.Net.Http
                 HttpResponseMessage response = await sendAsync(multipartMessage, default(CancellationToken)).ConfigureAwait(false);
 
                 if(!response.IsSuccessStatusCode)
-                    HttpExceptions.CreateHttpResponseException(multipartMessage, response.StatusCode, "multipart message unsuccessful");
+                    throw HttpExceptions.CreateHttpResponseException(multipartMessage, response.StatusCode, "multipart message unsuccessful");
 
                 var batchContents = response.Content.IsMimeMultipartContent() ? (await response.Content.ReadAsMultipartAsync().ConfigureAwait(false))?.Contents : null;
                 if(batchContents == null)

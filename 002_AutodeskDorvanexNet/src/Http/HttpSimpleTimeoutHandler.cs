@@ -22,11 +22,11 @@ namespace Autodesk.Dorvanex.Net.Http
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request,
                                                                      CancellationToken cancellationToken)
         {
-            // abortCts cancels the outgoing call, and cts cancels only the delay timer. Both
-            // follow the caller's token.
+            // abortCts cancels the outgoing call and follows the caller's token; cts cancels only
+            // the delay timer, so a caller's cancellation ends the call, not the timer.
             using (var abortCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
             {
-                using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
+                using (var cts = new CancellationTokenSource())
                 {
                     var responseTask = base.SendAsync(request, abortCts.Token);
                     var timeoutTask = Task.Delay(_timeout, cts.Token);

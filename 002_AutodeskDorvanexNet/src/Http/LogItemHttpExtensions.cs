@@ -127,9 +127,8 @@ namespace Autodesk.Dorvanex.Net.Http
 		{
 			headerPrefix = headerPrefix ?? "";
 			// The property is written only if at least one header matches the prefix. Otherwise an
-			// earlier value is kept. StartsWith uses the current culture and is case-sensitive
-			// here.
-			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix)))
+			// earlier value is kept. The prefix match ignores case, as header names do.
+			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase)))
 			{
 				item.Properties[HttpFacet.RequestHeaders] = ToHeadersString(value, headerPrefix);
 			}
@@ -154,7 +153,7 @@ namespace Autodesk.Dorvanex.Net.Http
 		public static void SetHttpRequestHeaders(this LogItem item, IDictionary<string, string> value, string headerPrefix)
 		{
 			headerPrefix = headerPrefix ?? "";
-			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix)))
+			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase)))
 			{
 				item.Properties[HttpFacet.RequestHeaders] = ToHeadersString(value, headerPrefix);
 			}
@@ -206,7 +205,7 @@ namespace Autodesk.Dorvanex.Net.Http
 		public static void SetHttpResponseHeaders(this LogItem item, HttpHeaders value, string headerPrefix)
 		{
 			headerPrefix = headerPrefix ?? "";
-			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix)))
+			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase)))
 			{
 				item.Properties[HttpFacet.ResponseHeaders] = ToHeadersString(value, headerPrefix);
 			}
@@ -231,7 +230,7 @@ namespace Autodesk.Dorvanex.Net.Http
 		public static void SetHttpResponseHeaders(this LogItem item, IDictionary<string, string> value, string headerPrefix)
 		{
 			headerPrefix = headerPrefix ?? "";
-			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix)))
+			if (value != null && value.Any(x => x.Key.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase)))
 			{
 				item.Properties[HttpFacet.ResponseHeaders] = ToHeadersString(value, headerPrefix);
 			}
@@ -289,7 +288,8 @@ namespace Autodesk.Dorvanex.Net.Http
 				// about one second before falling back.
 				metaRequest.Timeout = 1000;
 				// Any failure here, including a timeout, goes to the local DNS host name.
-				hostname = new StreamReader(metaRequest.GetResponse().GetResponseStream()).ReadToEnd();
+				using (var reader = new StreamReader(metaRequest.GetResponse().GetResponseStream()))
+					hostname = reader.ReadToEnd();
 			}
 			catch (Exception)
 			{
@@ -448,7 +448,7 @@ namespace Autodesk.Dorvanex.Net.Http
 			// calling this, so no header is excluded by prefix.
 			var list = headers?.Select(header =>
 			{
-				if (headerPrefix != null && !header.Key.StartsWith(headerPrefix))
+				if (headerPrefix != null && !header.Key.StartsWith(headerPrefix, StringComparison.OrdinalIgnoreCase))
 				{
 					return null;
 				}

@@ -26,9 +26,13 @@ namespace Backend.Tests.Dorvanex
         }
 
         [Fact]
-        public void QueryPairWithoutValueIsRefused()
+        public void QueryPairsWithoutValueOrWithEqualsInTheValueAreKept()
         {
-            Assert.Throws<IndexOutOfRangeException>(() => UriStringBuilder.ParseQuery("a"));
+            var query = UriStringBuilder.ParseQuery("?flag&token=ab==&x=1");
+
+            Assert.Contains(string.Empty, query["flag"]);
+            Assert.Contains("ab==", query["token"]);
+            Assert.Contains("1", query["x"]);
         }
 
         [Fact]

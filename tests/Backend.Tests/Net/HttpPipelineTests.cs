@@ -73,6 +73,33 @@ namespace Backend.Tests.Net
             await Assert.ThrowsAsync<ArgumentNullException>(() => client.GetWithRetryAsync(server.Uri, (RetryOptions)null));
         }
 
+        private class NeverTransient : Microsoft.Practices.TransientFaultHandling.ITransientErrorDetectionStrategy
+        {
+            public bool IsTransient(Exception ex) => false;
+        }
+
+        [Fact]
+        public async Task CallersDetectionStrategyDecidesWhetherToRetry()
+        {
+            var calls = 0;
+            using var server = new LoopbackServer(context => { Interlocked.Increment(ref calls); Text(context, 503, ""); });
+            using var client = new HttpClient();
+            var strategies = new[]
+            {
+                new RetryOptions(2, TimeSpan.Zero, TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(5)),
+                new RetryOptions(2, TimeSpan.FromMilliseconds(5)),
+                new RetryOptions(2, TimeSpan.FromMilliseconds(5), TimeSpan.FromMilliseconds(5))
+            };
+
+            foreach (var options in strategies)
+            {
+                options.TransientErrorDetectionStrategy = new NeverTransient();
+                var response = await client.GetWithRetryAsync(server.Uri, options);
+                Assert.Equal(HttpStatusCode.ServiceUnavailable, response.StatusCode);
+            }
+            Assert.Equal(3, calls);
+        }
+
         [Fact]
         public async Task DiagnosticsFillTheRequestsLogItem()
         {
@@ -81,6 +108,8 @@ namespace Backend.Tests.Net
             using var context = new UnityExecutionContext().CreateChildContext();
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(server.Uri, "logged"));
             request.Headers.Add(HeaderNames.ContextUser, "user-1");
+            request.Headers.Add("X-Trace", "t-1");
+            request.Headers.Add("X-Forwarded-Port", "not-a-port");
             request.SetExecutionContext(context);
 
             var response = await client.SendAsync(request);
@@ -92,6 +121,25 @@ namespace Backend.Tests.Net
             Assert.Equal("GET", item.Properties[HttpFacet.Method]);
             Assert.Contains("http", (string)item.Properties[BaseFacet.FacetsIncluded]);
             Assert.True(item.Properties.ContainsKey(BaseFacet.Duration));
+            Assert.Contains("X-Trace", (string)item.Properties[HttpFacet.RequestHeaders]);
+            Assert.Equal(-1, request.Headers.GetXForwardedPort());
+
+            // A filter that answers true records the request; false leaves it out of the log.
+            using var filtered = new HttpClient(new HttpDiagnosticHandler("filtered")
+            {
+                InnerHandler = new HttpClientHandler(),
+                DiagnosticLogFilter = (sent, received) => sent.RequestUri.AbsolutePath == "/kept"
+            });
+            LogItem Send(string path)
+            {
+                using var child = new UnityExecutionContext().CreateChildContext();
+                var message = new HttpRequestMessage(HttpMethod.Get, new Uri(server.Uri, path));
+                message.SetExecutionContext(child);
+                filtered.SendAsync(message).Wait();
+                return child.GetLogItem();
+            }
+            Assert.True(Send("kept").Properties.ContainsKey(BaseFacet.Duration));
+            Assert.False(Send("dropped").Properties.ContainsKey(BaseFacet.Duration));
         }
 
         [Fact]
@@ -143,6 +191,21 @@ namespace Backend.Tests.Net
         }
 
         [Fact]
+        public async Task BatchReplyWithAFailureStatusFailsEveryRequestWithThatStatus()
+        {
+            using var server = new LoopbackServer(context => Text(context, 500, "down"));
+            var client = ClientFor(server, c => { c.Batch = true; c.BatchTimeout = TimeSpan.FromMilliseconds(200); }, new Uri(server.Uri, "batch"));
+
+            var calls = new[] { "a", "b" }.Select(name => client.GetAsync(new Uri(server.Uri, name))).ToArray();
+
+            foreach (var call in calls)
+            {
+                var failure = await Assert.ThrowsAsync<HttpResponseException>(() => call);
+                Assert.Equal(HttpStatusCode.InternalServerError, failure.Response.StatusCode);
+            }
+        }
+
+        [Fact]
         public async Task ThrottlingKeepsToTheConcurrencyLimit()
         {
             var running = 0;
@@ -171,6 +234,10 @@ namespace Backend.Tests.Net
             var response = await client.GetAsync(new Uri(server.Uri, "slow"));
 
             Assert.Equal(HttpStatusCode.GatewayTimeout, response.StatusCode);
+
+            using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(100));
+            using var patient = new HttpMessageInvoker(new HttpSimpleTimeoutHandler(TimeSpan.FromSeconds(5)) { InnerHandler = new HttpClientHandler() });
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => patient.SendAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(server.Uri, "slow")), cancel.Token));
         }
 
         private class CapturingCollector : ITimeoutStateCollector
