@@ -19,9 +19,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.PermissionSource
                 return false;
             foreach (ElementPermissionRequest request in reqestsPack.Requests)
             {
-                if (request == null)
+                if (request == null || request.ElementIdSet == null)
                     return false;
-                // ElementIdSet itself is not checked for null before it is enumerated.
                 foreach (ElementPermissionId id in request.ElementIdSet)
                 {
                     if (id == null)
@@ -33,7 +32,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.PermissionSource
                 int counter = 0;
                 foreach (ElementPermissionRequest innerRequest in reqestsPack.Requests)
                 {
-                    if (request.RequestId.Equals(innerRequest.RequestId))
+                    if (innerRequest != null && request.RequestId.Equals(innerRequest.RequestId))
                         counter++;
                     if (counter > 1)
                         return false;

@@ -80,7 +80,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
                 string channelFactoryKey = CreateFactoryKey<T>(clientAction, hostEndpointAddress);
 
                 //Get the channel factory and create the channel
-                ChannelFactory<T> channelFactory = this.channelFactoryCache[channelFactoryKey] as ChannelFactory<T>;
+                ChannelFactory<T> channelFactory;
+                rwl.EnterReadLock();
+                try { channelFactory = this.channelFactoryCache[channelFactoryKey] as ChannelFactory<T>; }
+                finally { rwl.ExitReadLock(); }
                 // This cast yields null if the cached factory was built for a different contract
                 // under the same key. The resulting NullReferenceException is then wrapped below.
                 T channel = channelFactory.CreateChannel();

@@ -158,6 +158,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
         private IClientProxy<T> GetChannelFromCache<T>(IClientAction clientAction)
         {
             String key = GetChannelKey<T>(clientAction);
+            IClientProxy<T> cached;
 
             try
             {
@@ -186,6 +187,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
                     proxy.FaultedClientProxy += (new EventHandler(HandleFaultedClientProxy));
                     this.channelCache.Add(key, proxy);
                 }
+                cached = (IClientProxy<T>) this.channelCache[key];
             }
             finally
             {
@@ -195,9 +197,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
                     rwl.ExitUpgradeableReadLock();
             }
 
-            // This read happens after the locks are released, so a concurrent fault handler can
-            // remove the key first and cause a KeyNotFoundException.
-            return (IClientProxy<T>) this.channelCache[key];
+            // The proxy was read while the lock was held, so a concurrent fault handler cannot
+            // remove it first.
+            return cached;
         }
 
         private void HandleFaultedClientProxy(object sender, EventArgs e)
@@ -209,9 +211,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
                 // lock at that point.
                 proxy.Dispose();
                 rwl.EnterWriteLock();
-                // Remove does nothing if ClearProxyCache or an eviction has already dropped the
-                // key.
-                this.channelCache.Remove(proxy.ChannelKey);
+                // Only this proxy's own entry is removed; ClearProxyCache or an eviction may already
+                // have dropped it or put a new proxy under the key.
+                if (this.channelCache.TryGetValue(proxy.ChannelKey, out var current) && current == proxy)
+                    this.channelCache.Remove(proxy.ChannelKey);
             }
             finally
             {

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
 using Autodesk.Revit.RS.Common.ClientServer.DataContract.ModelAccess;
+using Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken;
 using Xunit;
 
 namespace Backend.Tests.Model
@@ -78,6 +80,33 @@ namespace Backend.Tests.Model
 
             Assert.Equal(token, copy);
             Assert.Equal(token.AccessGuid, copy.AccessGuid);
+
+            var resource = new ModelDataResourceInfo(new ModelDataResourceId(ModelDataResourceType.ElementTable, 4), 2);
+            Assert.Equal(resource, RoundTrip(resource, new ModelDataResourceInfo()));
+        }
+
+        [Fact]
+        public void IdsAndTokensHashAndCompareByTheirCurrentData()
+        {
+            var moved = ElementIdOf(1);
+            var target = ElementIdOf(2);
+            _ = moved.GetHashCode();
+            moved.assign(target);
+            Assert.Contains(moved, new HashSet<ElementPermissionId> { target });
+
+            ServiceModelSessionToken Token() => new ServiceModelSessionToken(new ModelIdentity(new GUIDValue(Guid.Empty)), "user", "", "", "machine", "op")
+                { LocalCopyGUID = null, ModelVersionUrn = null };
+            var token = Token();
+            Assert.Equal(Token().GetHashCode(), token.GetHashCode());
+            Assert.True(token.Equals(Token()));
+            Assert.Equal(0, token.CompareTo(Token()));
+
+            var editing = new EditingRequestsData { ElemCountToGrant = 5 };
+            var serializer = new DataContractSerializer(typeof(EditingRequestsData));
+            using var stream = new MemoryStream();
+            serializer.WriteObject(stream, editing);
+            stream.Position = 0;
+            Assert.Equal(5, ((EditingRequestsData)serializer.ReadObject(stream)).ElemCountToGrant);
         }
     }
 }

@@ -129,9 +129,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Message
                 Log.Error(item);
                 return null;
             }
-            StreamReader myStreamReader = new StreamReader(myStream, System.Text.Encoding.UTF8);
-            // Neither the reader nor the resource stream is disposed here.
-            return myStreamReader.ReadToEnd();
+            // Disposing the reader disposes the resource stream too.
+            using (StreamReader myStreamReader = new StreamReader(myStream, System.Text.Encoding.UTF8))
+               return myStreamReader.ReadToEnd();
         }
 
         private JObject ParseJson(Stream stream)

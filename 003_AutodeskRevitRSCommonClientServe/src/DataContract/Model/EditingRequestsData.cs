@@ -36,6 +36,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <summary>
         /// Max number of element ids to grant.
         /// </summary>
+        [DataMember(Name = "ElemCountToGrant")]
         public int ElemCountToGrant {get; set;}
         
         /// <summary>

@@ -56,8 +56,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <param name="other">The ElementPermissionId whose data needs to be applied to this object.</param>
         public void assign(ElementPermissionId other)
         {
-            // The cached hash is not reset here, so a hash taken before assign stays in place
-            // after it.
+            // The cached hash is reset, since the data it was taken from changes.
+            this.mHashCode = 0;
             this.GUIDValue = other.GUIDValue;
             this.mOriginalElementId = other.mOriginalElementId;
         }
@@ -122,6 +122,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         public override void deserialize(global::System.IO.BinaryReader reader)
         {
             // Reads in the order serialize writes: original element id, then the base data.
+            this.mHashCode = 0;
             mOriginalElementId.deserialize(reader);
             base.deserialize(reader);
         }
@@ -191,8 +192,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
                 // Folds the 64-bit result down to an int.
                 this.mHashCode = lres.GetHashCode();
             }
-            // The value stays the same after assign changes this object, so an id should not be
-            // changed while it is in a hashed set.
+            // assign and deserialize reset the value, but an id should still not be changed while
+            // it is in a hashed set.
             return this.mHashCode;
         }
 

@@ -36,14 +36,14 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
 
         public virtual void serialize(BinaryWriter writer)
         {
-          // Uses the existing ResourceId object, which is null after the default constructor, so
-          // deserialize needs an instance built with an id.
+          // Uses the existing ResourceId object; deserialize reads into a new one.
           ResourceId.serialize(writer);
           writer.Write(Revision);
         }
 
         public virtual void deserialize(BinaryReader reader)
         {
+          ResourceId = new ModelDataResourceId();
           ResourceId.deserialize(reader);
           Revision = reader.ReadUInt32();
         }

@@ -100,7 +100,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
       /// </summary>
       public override int GetHashCode()
       {
-         return StringComparer.CurrentCultureIgnoreCase.GetHashCode (this.mRelativePath);
+         return StringComparer.CurrentCultureIgnoreCase.GetHashCode (this.mRelativePath ?? string.Empty);
       }
 
       public override string ToString()

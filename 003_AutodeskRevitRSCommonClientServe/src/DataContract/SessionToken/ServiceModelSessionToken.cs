@@ -84,8 +84,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken
             // The shorter constructor passes empty tenant, account and project GUIDs, so every
             // member compared or hashed below starts as a non-null string.
             ModelIdentity = modelIdentity;
-            // Equals, CompareTo and GetHashCode call methods on LocalCopyGUID and ModelVersionUrn,
-            // so these start empty rather than null.
+            // LocalCopyGUID and ModelVersionUrn start empty rather than null.
             LocalCopyGUID = string.Empty;
             ModelVersionUrn = string.Empty;
         }
@@ -115,11 +114,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken
             if (0 == res)
             {
                 // A token made by the default constructor or by deserialization may leave this
-                // null, and the call would then throw.
-                res = LocalCopyGUID.CompareTo(other.LocalCopyGUID);
+                // null, which sorts first.
+                res = string.Compare(LocalCopyGUID, other.LocalCopyGUID);
                 if (0 == res)
                 {
-                    res = ModelVersionUrn.CompareTo(other.ModelVersionUrn);
+                    res = string.Compare(ModelVersionUrn, other.ModelVersionUrn);
                     if (0 == res)
                     {
                         // The base comparison looks only at the user name, so tokens differing in
@@ -139,8 +138,8 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken
             // the same.
             return token != null &&
                     ModelIdentity.Equals(token.ModelIdentity) &&
-                    LocalCopyGUID.Equals(token.LocalCopyGUID) &&
-                    ModelVersionUrn.Equals(token.ModelVersionUrn) &&
+                    string.Equals(LocalCopyGUID, token.LocalCopyGUID) &&
+                    string.Equals(ModelVersionUrn, token.ModelVersionUrn) &&
                     base.Equals(token);
         }
 
@@ -149,7 +148,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.SessionToken
         {
             // We don't want to use the same combination formula we use frequently to avoid hash contention
             // in the session manager dictionary.
-            return ModelIdentity.GetHashCode() * 999 + LocalCopyGUID.GetHashCode() * 99 + ModelVersionUrn.GetHashCode() * 9 + base.GetHashCode();
+            return ModelIdentity.GetHashCode() * 999 + (LocalCopyGUID?.GetHashCode() ?? 0) * 99 + (ModelVersionUrn?.GetHashCode() ?? 0) * 9 + base.GetHashCode();
         }
 
         /// <inheritdoc/>

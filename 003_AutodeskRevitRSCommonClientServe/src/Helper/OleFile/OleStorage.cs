@@ -162,6 +162,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
             throw;
          }
          OleStream oleStream = new OleStream(stream, streamName);
+         mStreams.Remove(FindStream(streamName));
          mStreams.Add(oleStream);
          return oleStream;
       }
@@ -232,9 +233,10 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
          {
             try
             {
-               // DestroyElement removes the element from the storage, but a cached OleStream of
-               // that name stays in the list.
+               // DestroyElement removes the element from the storage; the cached OleStream of
+               // that name leaves the list with it.
                mCOMStorage.DestroyElement(streamName);
+               mStreams.Remove(FindStream(streamName));
             }
             catch (COMException e)
             {

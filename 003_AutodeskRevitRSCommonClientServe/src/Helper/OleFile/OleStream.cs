@@ -42,6 +42,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
          // Truncating first keeps leftover bytes from an earlier, longer content out of the
          // stream.
          mCOMStream.SetSize(0);
+         mCOMStream.Seek(0, 0, IntPtr.Zero);
          using (FileStream fs = new FileStream(filePath, FileMode.Open))
          {
             long streamLength = fs.Length;
@@ -53,8 +54,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
                int nRead = fs.Read(byteArray, 0, BlockSize);
                if (0 == nRead)
                   break;
-               // The write position is not reset after SetSize, so the content goes in at the
-               // stream's current seek position.
+               // The write position was moved to the start after SetSize.
                mCOMStream.Write(byteArray, nRead, IntPtr.Zero);
                streamLength -= nRead;
             }
@@ -74,11 +74,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
          FileStream fileStream = null;
          try
          {
-            // OpenOrCreate does not truncate, so an existing file longer than the stream keeps its
-            // trailing bytes.
-            fileStream = new System.IO.FileStream(filePath, FileMode.OpenOrCreate);
+            // Create truncates an existing file, so no trailing bytes of an older content stay.
+            fileStream = new System.IO.FileStream(filePath, FileMode.Create);
             System.Runtime.InteropServices.ComTypes.STATSTG statStg;
             mCOMStream.Stat(out statStg, 0);
+            mCOMStream.Seek(0, 0, IntPtr.Zero);
             int cbRead = 0;
             // The address of the local cbRead is passed as the bytes-read out pointer; Read fills
             // it on each call.

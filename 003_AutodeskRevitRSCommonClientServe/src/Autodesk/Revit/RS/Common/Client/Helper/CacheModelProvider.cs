@@ -85,6 +85,8 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                     {
                         // Entry position is the 4-byte header plus 24 bytes per version after the
                         // base. With base 5, version 7 is at 4 + 2 * 24 = 52.
+                        // Versions below the base are not in the file.
+                        if (num < num0) continue;
                         long i = (num - num0) * entryLen + sizeof(int);
                         if (i + guidLen >= streamMeta.Length)
                         {
