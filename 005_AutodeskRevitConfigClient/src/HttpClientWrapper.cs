@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Autodesk.Revit.Config.Client
@@ -43,10 +44,11 @@ namespace Autodesk.Revit.Config.Client
         /// Send Get Asynchronous request.
         /// </summary>
         /// <param name="requestUri">Uri of revit rcm json</param>
+        /// <param name="cancellationToken">Cancels the request.</param>
         /// <returns>Task</returns>
-        public Task<HttpResponseMessage> GetAsync(Uri requestUri)
+        public Task<HttpResponseMessage> GetAsync(Uri requestUri, CancellationToken cancellationToken = default)
         {
-            return mhttpClient.GetAsync(requestUri);
+            return mhttpClient.GetAsync(requestUri, cancellationToken);
         }
 
         /// <summary>

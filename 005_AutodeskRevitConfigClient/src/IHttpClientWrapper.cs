@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Autodesk.Revit.Config.Client
@@ -13,8 +14,9 @@ namespace Autodesk.Revit.Config.Client
         /// A method for making http request GetAsync.
         /// </summary>
         /// <param name="requestUri">Uri of revit rcm json</param>
+        /// <param name="cancellationToken">Cancels the request.</param>
         /// <returns>T Task</returns>
-        Task<HttpResponseMessage> GetAsync(Uri requestUri);
+        Task<HttpResponseMessage> GetAsync(Uri requestUri, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Get CheckSum Header property

@@ -169,7 +169,9 @@ namespace Autodesk.Revit.Config.Client
                     var endpointKey = geoRegionName + ":" + servicename;
                     bool triggerLog = false;
                     // The second clause already implies the key is present, so this logs on first
-                    // sight of a key or when its URI differs from the one last logged.
+                    // sight of a key or when its URI differs from the one last logged. The lock
+                    // keeps concurrent lookups from writing the dictionary at once.
+                    lock (mEndpointsUriCacheForLogging)
                     if (!mEndpointsUriCacheForLogging.Keys.Contains(endpointKey) ||
                         (mEndpointsUriCacheForLogging.Keys.Contains(endpointKey) && mEndpointsUriCacheForLogging[endpointKey] != endpointUri.ToString()))
                     {

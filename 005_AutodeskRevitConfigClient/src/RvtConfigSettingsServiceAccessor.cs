@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Cache;
 using System.Net.Http;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using Polly;
 using Polly.Timeout;
@@ -117,14 +118,15 @@ namespace Autodesk.Revit.Config.Client
             // each call is limited by a timeout and retried on failure.
             var resilienceStrategy = Policy.WrapAsync(GetRetryPolicy(), GetCallTimeoutPolicy());
 
-            var checkSumResult = await resilienceStrategy.ExecuteAsync(async () =>
+            // The timeout policy's token cancels the request, so a call that hangs is cut off.
+            var checkSumResult = await resilienceStrategy.ExecuteAsync(async cancellationToken =>
             {
                 // The response is stored on the shared wrapper. Each retry overwrites it, so after
                 // the policy ends HttpResult is the last attempt's response.
-                mHttpClientWrapper.HttpResult = await mHttpClientWrapper.GetAsync(mUri).ConfigureAwait(continueOnCapturedContext: false);
+                mHttpClientWrapper.HttpResult = await mHttpClientWrapper.GetAsync(mUri, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 
                 return new HttpResponseWrapper(mHttpClientWrapper);
-            }).ConfigureAwait(continueOnCapturedContext: false);
+            }, CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false);
 
             // Below method will throw if not success
             mHttpClientWrapper.HttpResult.EnsureSuccessStatusCode();
@@ -163,8 +165,9 @@ namespace Autodesk.Revit.Config.Client
         {
             int code = (int)statuscode;
 
-            // 429 is there any too many request, we recommend that you use an exponential backoff mechanism.
-            return code >= 400 && code != 429;
+            // Server errors are retried, and so is 429 (too many requests), which the exponential
+            // backoff suits; other client errors are permanent.
+            return code >= 500 || code == 429;
         }
 
         /// <summary>

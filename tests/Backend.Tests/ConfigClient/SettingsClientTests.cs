@@ -132,6 +132,31 @@ namespace Backend.Tests.ConfigClient
         }
     
         [Fact]
+        public void TooManyRequestsIsRetriedAndOtherClientErrorsAreNot()
+        {
+            var requests = 0;
+            using var service = new LoopbackServer(context =>
+                context.Response.StatusCode = Interlocked.Increment(ref requests) == 1 ? 429 : 404);
+            using var wrapper = new RevitCloudClientSettingsWrapper(
+                RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsServiceAccessor(null, service.Uri));
+
+            Assert.Null(wrapper.GetRevitConfiguration());
+            Assert.Equal(2, requests);
+        }
+
+        [Fact]
+        public void AServiceThatHangsIsCutOffByTheTimeout()
+        {
+            using var service = new LoopbackServer(context => Thread.Sleep(TimeSpan.FromSeconds(40)));
+            using var wrapper = new RevitCloudClientSettingsWrapper(
+                RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsServiceAccessor(null, service.Uri));
+            var started = DateTime.UtcNow;
+
+            Assert.Null(wrapper.GetRevitConfiguration());
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(30));
+        }
+
+        [Fact]
         public void RefreshKeepsTheOldSettingsWhenTheNewOnesCannotBeHad()
         {
             var json = Json;
