@@ -179,7 +179,7 @@ namespace ZenveVia.Common.Tools
                 if (version.wProductType == VER_NT_WORKSTATION)
                     return "Windows XP Professional x64 Edition";
 
-                if (version.wSuiteMask == VER_SUITE_WH_SERVER)
+                if ((version.wSuiteMask & VER_SUITE_WH_SERVER) == VER_SUITE_WH_SERVER)
                     return "Windows Home Server";
 
                 return "Windows Server 2003";

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CSharpFunctionalExtensions;
 
 namespace ZenveVia.Common.Tools
@@ -12,9 +13,8 @@ namespace ZenveVia.Common.Tools
             IEnumerable<string> parameters,
             TimeSpan timeout)
         {
-            // Parameters are joined with spaces and not quoted, so an argument holding spaces
-            // splits into several.
-            var concatinatedRunParameters = string.Join(" ", parameters);
+            // Parameters holding spaces or quotes are quoted, so each reaches the program whole.
+            var concatinatedRunParameters = JoinArguments(parameters);
             var result = ProcessUtils.ExecuteHiddenApp(timeout, exePath, concatinatedRunParameters, false, null);
 
             // Both success and failure carry the captured output lines.
@@ -29,9 +29,14 @@ namespace ZenveVia.Common.Tools
             // Failure to start becomes a failed Result. The caller owns the returned Process.
             return Result.Try(() =>
             {
-                var concatenatedRunParameters = string.Join(" ", parameters);
+                var concatenatedRunParameters = JoinArguments(parameters);
                 return ProcessUtils.StartHiddenApp(exePath, concatenatedRunParameters , null);
             });
         }
+
+        private static string JoinArguments(IEnumerable<string> parameters) =>
+            string.Join(" ", parameters.Select(p => p.Length > 0 && p.IndexOfAny(new[] { ' ', '\t', '"' }) < 0
+                ? p
+                : "\"" + Regex.Replace(Regex.Replace(p, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""));
     }
 }

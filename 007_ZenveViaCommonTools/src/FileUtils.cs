@@ -41,7 +41,7 @@ namespace ZenveVia.Common.Tools
 			{
 				// Matching is case-insensitive and needs a separator, so "C:\app" does not match a
 				// file in "C:\apple". A file directly in containingDirectory also matches.
-				return dir.StartsWith(containingDirectory + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
+				return (dir + Path.DirectorySeparatorChar).StartsWith(containingDirectory + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 			}
 			
 			return false;
@@ -402,7 +402,7 @@ namespace ZenveVia.Common.Tools
             }
 
             if (lastException != null)
-                throw new Exception($"Error deleting directory {directoryPath}", lastException);
+                throw new IOException($"Error deleting directory {directoryPath}", lastException);
 
             Directory.Delete(directoryPath);
         }

@@ -86,13 +86,13 @@ namespace ZenveVia.Common.Tools
                 workingDirectory,
                 s =>
                     {
-                        output.Add(new OutputEntry { Kind = OutputEntry.KindEntry.Output, Text = s });
+                        lock (output) output.Add(new OutputEntry { Kind = OutputEntry.KindEntry.Output, Text = s });
                     },
                 s =>
                     {
                         if (includeErrorToOutput)
                         {
-                            output.Add(new OutputEntry { Kind = OutputEntry.KindEntry.Error, Text = s });
+                            lock (output) output.Add(new OutputEntry { Kind = OutputEntry.KindEntry.Error, Text = s });
                         }
                     },
                 envVariables);
@@ -226,8 +226,9 @@ namespace ZenveVia.Common.Tools
             {
                 // Children are found by WMI parent pid; a reused pid can match processes that are
                 // not true descendants.
-                var searcher = new System.Management.ManagementObjectSearcher("Select * From Win32_Process Where ParentProcessID=" + pid);
-                foreach (var o in searcher.Get())
+                using (var searcher = new System.Management.ManagementObjectSearcher("Select * From Win32_Process Where ParentProcessID=" + pid))
+                using (var found = searcher.Get())
+                foreach (var o in found)
                 {
                     var objectc = (System.Management.ManagementObject)o;
                     KillProcessTreeInternal(Convert.ToInt32(objectc["ProcessID"]), null);
@@ -390,7 +391,7 @@ namespace ZenveVia.Common.Tools
             try
             {
                 var directoryName = Path.GetDirectoryName(filePath);
-                if (directoryName == null)
+                if (string.IsNullOrEmpty(directoryName))
                 {
                     directoryName = Path.GetTempPath();
                     Log.Error($"Error (NRE) getting working directory from '{filePath}', temp directory is used: {directoryName}");

@@ -37,7 +37,7 @@ namespace ZenveVia.Common.Tools
         {
             try
             {
-                var pingSender = new Ping();
+                using var pingSender = new Ping();
                 this.logger.Write($"Start ping {PingHost}", Splat.LogLevel.Info);
                 // Synchronous ping on the logging thread; it blocks until the reply or the default
                 // timeout.

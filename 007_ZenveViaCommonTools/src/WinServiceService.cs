@@ -30,13 +30,13 @@ namespace ZenveVia.Common.Tools
         {
             // Names are compared ignoring case. Each controller returned by GetServices is
             // disposed once it has been checked.
-            return Result.Try(() => ServiceController.GetServices().Any(serviceController =>
+            return Result.Try(() => ServiceController.GetServices().Count(serviceController =>
             {
                 var found = string.Equals(serviceController.ServiceName, serviceName,
                     StringComparison.CurrentCultureIgnoreCase);
                 serviceController.Dispose();
                 return found;
-            }), ResultExt.LogWarning("WinServiceService.IsInstalled"));
+            }) > 0, ResultExt.LogWarning("WinServiceService.IsInstalled"));
         }
 
         public Result StartService(ServiceController serviceController, TimeSpan timeout)

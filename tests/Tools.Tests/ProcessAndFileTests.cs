@@ -24,7 +24,7 @@ namespace Tools.Tests
         {
             var runner = new ExeRunner();
 
-            var done = runner.Run("/bin/sh", new[] { "-c", "'echo first; echo second'" }, TimeSpan.FromSeconds(10));
+            var done = runner.Run("/bin/sh", new[] { "-c", "echo first; echo second" }, TimeSpan.FromSeconds(10));
             var stopped = runner.Run("/bin/sleep", new[] { "30" }, TimeSpan.FromMilliseconds(500));
 
             Assert.True(done.IsSuccess);
@@ -61,6 +61,7 @@ namespace Tools.Tests
 
             Assert.Equal(Path.Combine("sub", "a.txt"), FileUtils.GetRelativePath(source, Path.Combine(source, "sub", "a.txt")));
             Assert.True(FileUtils.FileIsInSubdirectory(Path.Combine(source, "sub", "a.txt"), source));
+            Assert.True(FileUtils.FileIsInSubdirectory(Path.Combine(source, "b.txt"), source));
             Assert.False(FileUtils.FileIsInSubdirectory(copied, source));
 
             Assert.True(FileUtils.DeleteFileSafe(Path.Combine(source, "sub", "a.txt"), out _));

@@ -89,6 +89,7 @@ namespace Tools.Tests
             Assert.Equal("1 day 2 hours 5 seconds", ZenveVia.Common.Tools.TimeSpanExtensions.ToHumanReadableString(new TimeSpan(1, 2, 0, 5)));
             Assert.Equal("1 minute 1 millisecond", ZenveVia.Common.Tools.TimeSpanExtensions.ToHumanReadableString(new TimeSpan(0, 0, 1, 0, 1)));
             Assert.Equal("", ZenveVia.Common.Tools.TimeSpanExtensions.ToHumanReadableString(TimeSpan.FromMinutes(-5)));
+            Assert.Equal("1 day 2 hours", System.TimeSpanExtensions.ToHumanReadableString(TimeSpan.FromHours(26)));
         }
 
         [Fact]

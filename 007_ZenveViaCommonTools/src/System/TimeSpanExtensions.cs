@@ -5,7 +5,8 @@ namespace System
     public static class TimeSpanExtensions
     {
         /// <summary>
-        /// Each component is checked independently, so zero units are omitted. A zero or negative
+        /// Each component is checked independently, so zero units are omitted; the others are
+        /// separated by spaces. A zero or negative
         /// span yields an empty string, because negative spans have all components at or below
         /// zero.
         /// </summary>
@@ -16,7 +17,7 @@ namespace System
             if (span.Days > 0)
             {
                 var suffix = span.Days == 1 ? "" : "s";
-                parts.Append($"{span.Days} day{suffix}");
+                parts.Append($"{span.Days} day{suffix} ");
             }
 
             // Hours is the 0–23 remainder after whole days, so 26 hours gives "1 day" then "2
@@ -24,28 +25,28 @@ namespace System
             if (span.Hours > 0)
             {
                 var suffix = span.Hours == 1 ? "" : "s";
-                parts.Append($"{span.Hours} hour{suffix}");
+                parts.Append($"{span.Hours} hour{suffix} ");
             }
 
             if (span.Minutes > 0)
             {
                 var suffix = span.Minutes == 1 ? "" : "s";
-                parts.Append($"{span.Minutes} minute{suffix}");
+                parts.Append($"{span.Minutes} minute{suffix} ");
             }
 
             if (span.Seconds > 0)
             {
                 var suffix = span.Seconds == 1 ? "" : "s";
-                parts.Append($"{span.Seconds} second{suffix}");
+                parts.Append($"{span.Seconds} second{suffix} ");
             }
 
             if (span.Milliseconds > 0)
             {
                 var suffix = span.Milliseconds == 1 ? "" : "s";
-                parts.Append($"{span.Milliseconds} millisecond{suffix}");
+                parts.Append($"{span.Milliseconds} millisecond{suffix} ");
             }
 
-            return parts.ToString();
+            return parts.ToString().TrimEnd();
         }
     }
 }
