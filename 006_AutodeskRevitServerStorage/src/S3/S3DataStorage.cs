@@ -152,9 +152,9 @@ namespace Autodesk.RevitServer.Storage.S3
             Guard.InvalidRequest(request);
             Guard.IsNullOrWhiteSpace(filePath, "filePath");
 
-            IAmazonS3 s3Client = CreateS3Client(request);
+            using IAmazonS3 s3Client = CreateS3Client(request);
             string bucket = GetBucketName(request);
-            var transfer = new TransferUtility(s3Client, _transferConfig);
+            using var transfer = new TransferUtility(s3Client, _transferConfig);
 
             var key = CreateKey(request.ProjectId, request.ModelId, request.Key);
             Log.DebugFormat("GetFileAsync (AWSSDK): using AWS SDK.  File: {0}, Bucket: {1}, Key: {2}.", filePath, bucket, key);
@@ -178,7 +178,7 @@ namespace Autodesk.RevitServer.Storage.S3
             int retriedTimes = 3;
 
             // At most three outer attempts, each with a new client and transfer utility. Only web
-            // errors lead to another attempt.
+            // errors lead to another attempt; the last attempt's error reaches the caller.
             while (retriedTimes-- > 0)
             {
                 try
@@ -287,7 +287,7 @@ namespace Autodesk.RevitServer.Storage.S3
                     }
                     break; // success, so quit retrying
                 }
-                catch (AggregateException e)
+                catch (AggregateException e) when (retriedTimes > 0)
                 {
                     // Web errors are logged and end this attempt so the while loop can retry. Any
                     // other inner error is rethrown out of the method.
@@ -299,7 +299,7 @@ namespace Autodesk.RevitServer.Storage.S3
                         return handled;
                     });
                 }
-                catch (WebException)
+                catch (WebException) when (retriedTimes > 0)
                 {
                 }
             }
@@ -980,9 +980,8 @@ namespace Autodesk.RevitServer.Storage.S3
         private bool ValidateContentLength(HttpResponseMessage response, long length)
         {
             var expectedSize = response.Content.Headers.ContentLength;
-            // A file of 0 or 1 byte never passes: the expected size must exceed 1 and match
-            // exactly.
-            return expectedSize != null && expectedSize > 1 && expectedSize == length;
+            // The expected size must be known and match exactly.
+            return expectedSize != null && expectedSize == length;
         }
 
         private void ApplyMD5Hash(Guid correlationId, ref TransferUtilityUploadRequest transferRequest)
