@@ -178,7 +178,7 @@ namespace Autodesk.C4R.PAC.Core
             {
                 if (disposing)
                 {
-                    rvtCloudSettingsWrapper.Dispose();
+                    rvtCloudSettingsWrapper?.Dispose();
                 }
 
                 disposedValue = true;

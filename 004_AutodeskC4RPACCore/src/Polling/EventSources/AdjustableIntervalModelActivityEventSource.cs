@@ -33,7 +33,7 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
         {
             // Flushing a model that is not tracked does nothing, so a flush cannot re-add a model
             // that was removed.
-            if (_activityUpdates.ContainsKey(modelGuid)) _activityUpdates[modelGuid] = DateTime.Now;
+            if (_activityUpdates.TryGetValue(modelGuid, out var last)) _activityUpdates.TryUpdate(modelGuid, DateTime.Now, last);
         }
 
         public void RemoveModel(Guid modelGuid)

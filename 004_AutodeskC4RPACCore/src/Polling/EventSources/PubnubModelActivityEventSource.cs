@@ -148,12 +148,12 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
         }
 
         /// <summary>
-        /// This assigns the status without checking whether the model is tracked. A notice that
-        /// arrives after removal would therefore add the model back.
+        /// Only a tracked model is updated, so a notice that arrives after removal does not add the
+        /// model back.
         /// </summary>
         internal void OnPubNubSwcCompleted(Guid modelGuid)
         {
-            _modelsMap[modelGuid] = PollingStatus.EventsPresent;
+            if (_modelsMap.TryGetValue(modelGuid, out var status)) _modelsMap.TryUpdate(modelGuid, PollingStatus.EventsPresent, status);
             _logger.Info($"Received Swc Completed event for model {modelGuid}.");
         }
 
