@@ -120,7 +120,10 @@ namespace ZenveVia.Common.Tools
                 {
                     // Restarts stay blocked while the same winlogon instance still exists; once it
                     // is gone, the session is treated as ended and the flag is cleared.
-                    if (Process.GetProcessesByName("winlogon").Any(process => process.Id == this.winlogonProcessId))
+                    var winlogons = Process.GetProcessesByName("winlogon");
+                    var sessionRunning = winlogons.Any(process => process.Id == this.winlogonProcessId);
+                    Array.ForEach(winlogons, process => process.Dispose());
+                    if (sessionRunning)
                     {
                         Log.Debug("Skip starting the process because the current session are ending");
                         return false;

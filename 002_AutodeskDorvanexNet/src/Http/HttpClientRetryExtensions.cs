@@ -529,6 +529,7 @@ namespace Autodesk.Dorvanex.Net.Http
             var retryPolicy = GetRetryPolicy(retryOptions);
 
             HttpResponseMessage response = null;
+            HttpResponseMessage failedResponse = null;
             try
             {
                 // The cancellation token is passed to the policy as well as to each request.
@@ -539,6 +540,8 @@ namespace Autodesk.Dorvanex.Net.Http
                     // ConfigureAwait(false) lets the continuation run without the caller's
                     // synchronization context. Without it, a caller that blocks on the returned
                     // task could deadlock.
+                    // The failed response of the attempt before is released once it is retried.
+                    failedResponse?.Dispose();
                     var httpResponse = await clientRequest.Invoke().ConfigureAwait(false);
                     // A non-success status is not an exception by itself, so the retry policy
                     // would treat it as success and stop. Throwing here is what makes status codes
@@ -548,6 +551,7 @@ namespace Autodesk.Dorvanex.Net.Http
                         // HttpResponseException carries the failed response with it. The detection
                         // strategy can then judge the status, and the catch below can hand the
                         // response back.
+                        failedResponse = httpResponse;
                         throw new HttpResponseException(httpResponse);
                     }
 

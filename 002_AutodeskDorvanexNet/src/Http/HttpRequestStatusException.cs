@@ -77,6 +77,14 @@ namespace Autodesk.Dorvanex.Net.Http
         /// <param name="context"></param>
         protected HttpRequestStatusException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            StatusCode = (HttpStatusCode)info.GetInt32(nameof(StatusCode));
+        }
+
+        /// <inheritdoc />
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(StatusCode), (int)StatusCode);
         }
 
         /// <summary>

@@ -88,6 +88,14 @@ namespace Autodesk.Dorvanex.Net.Http
                 }
             }
 
+            // A caller that lost the race before the winner set the source waits until the winner
+            // releases the semaphore.
+            if (!acquired && _src == null)
+            {
+                await _refreshSem.WaitAsync().ConfigureAwait(false);
+                _refreshSem.Release();
+            }
+
             // A caller that lost the race waits on the refresh in progress. If the refresh has
             // already finished and cleared the source, it continues at once.
             await (_src?.Task ?? Task.FromResult(0)).ConfigureAwait(false);

@@ -196,6 +196,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Proxy
             {
                 if (disposing)
                 {
+                    // The cached channel factories are closed, or aborted when faulted.
+                    foreach (IChannelFactory factory in channelFactoryCache.Values)
+                    {
+                        if (factory.State == CommunicationState.Faulted) factory.Abort(); else factory.Close();
+                    }
                     if (rwl != null)
                     {
                         rwl.Dispose();

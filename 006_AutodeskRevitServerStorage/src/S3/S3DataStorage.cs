@@ -320,6 +320,7 @@ namespace Autodesk.RevitServer.Storage.S3
             var correlationId = Guid.NewGuid();
             string cfId = "";
             HttpResponseMessage response = null;
+            HttpResponseMessage attemptResponse = null;
             try
             {
                 // The MD5 and length checks below throw inside this delegate. Whether a check
@@ -336,7 +337,11 @@ namespace Autodesk.RevitServer.Storage.S3
                 response = await retry.ExecuteAsync(async () =>
                     {
                         Log.DebugFormat("GetFileAsync (HTTP): Correlation Id = {0}, Starting download from Uri {1} to File {2}", correlationId, request.Uri, filePath);
+                        // The response of the attempt before is released; the last one is
+                        // released when the download ends.
+                        attemptResponse?.Dispose();
                         var responseInternal = await _client.GetWithRetryAsync(request.Uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+                        attemptResponse = responseInternal;
                         // Captured for the catch blocks' logs, so the failing CloudFront request
                         // can be traced.
                         cfId = ExtractCFID(responseInternal);
@@ -449,6 +454,10 @@ namespace Autodesk.RevitServer.Storage.S3
 
                 throw;
             }
+            finally
+            {
+                attemptResponse?.Dispose();
+            }
         }
 
         /// <summary>
@@ -459,20 +468,22 @@ namespace Autodesk.RevitServer.Storage.S3
         {
             // Uses its own HttpClient, not the shared _client, with a default token, so the
             // caller's cancellation does not reach this request.
-            var response = await new HttpClient(new HttpDiagnosticHandler("S3DataStorage.CheckIfMD5ExistsInS3", Log)).SendWithRetryAsync(() =>
+            using (var client = new HttpClient(new HttpDiagnosticHandler("S3DataStorage.CheckIfMD5ExistsInS3", Log)))
+            using (var response = await client.SendWithRetryAsync(() =>
                 {
                     return new HttpRequestMessage
                     {
                         Method = HttpMethod.Head,
                         RequestUri = uri
                     };
-                }, default(CancellationToken)).ConfigureAwait(false);
-
-            if (response.IsSuccessStatusCode)
+                }, default(CancellationToken)).ConfigureAwait(false))
             {
-                return ExtractMD5(response) != null;
+                if (response.IsSuccessStatusCode)
+                {
+                    return ExtractMD5(response) != null;
+                }
+                throw new HttpRequestStatusException(response.StatusCode);
             }
-            throw new HttpRequestStatusException(response.StatusCode);
         }
 
         private static byte[] ComputeFileMD5(string filePath)
@@ -530,6 +541,11 @@ namespace Autodesk.RevitServer.Storage.S3
                 var response = await _client.GetWithRetryAsync(request.Uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
                 Log.DebugFormat("GetStreamAsync (AWSSDK) CorrelationId = {0}: Header-get status code = {1}", correlationId, response.StatusCode);
                 cancellationToken.ThrowIfCancellationRequested();
+                // A failed response is released before the status throws; its body is not read.
+                if (!response.IsSuccessStatusCode)
+                {
+                    response.Dispose();
+                }
                 response.EnsureSuccessStatusCode();
                 Log.DebugFormat("GetStreamAsync (AWSSDK) CorrelationId = {0}: Downloading content", correlationId);
                 return await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
@@ -755,6 +771,8 @@ namespace Autodesk.RevitServer.Storage.S3
             {
                 BucketName = GetBucketName(request),
                 ContentType = request.ContentType,
+                // The caller's stream stays open, so a retry can read it again.
+                AutoCloseStream = false,
                 FilePath = filePath,
                 InputStream = stream,
                 Key = request.Key,

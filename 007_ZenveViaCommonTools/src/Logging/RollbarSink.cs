@@ -67,7 +67,7 @@ namespace ZenveVia.Common.Tools.Logging
             // "Failed {Path}" with an IOException counts as one key whatever Path holds.
             var hash = (logEvent.MessageTemplate + logEvent.Exception?.GetType().FullName).GetHashCode();
 
-            if (eventCountMap.ContainsKey(hash) && eventCountMap[hash] >= MaxAllowedEventsInHour)
+            if (eventCountMap.TryGetValue(hash, out var eventCount) && eventCount >= MaxAllowedEventsInHour)
                 return;
 
             // Rollover is keyed on the local hour of day (0–23) only.
@@ -80,10 +80,7 @@ namespace ZenveVia.Common.Tools.Logging
                 actualeventMapHour = DateTime.Now.Hour;
             }
 
-            if (eventCountMap.ContainsKey(hash))
-                eventCountMap[hash] += 1;
-            else
-                eventCountMap.TryAdd(hash, 1);
+            eventCountMap.AddOrUpdate(hash, 1, (key, count) => count + 1);
 
             try
             {

@@ -31,7 +31,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
             :
             base(owner)
         {
-            // Grant date and modifier are held by reference, not copied.
+            // Grant date and modifier are structs, so they are held as copies.
             mGrantDate = grantDate;
             mModifier = modifier;
         }
@@ -44,7 +44,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
             :
             base(elemPermInfo)
         {
-            // The copy shares the grant date and modifier objects with the source.
+            // Grant date and modifier are structs, so the copy owns its own values.
             mGrantDate = elemPermInfo.mGrantDate;
             mModifier = elemPermInfo.mModifier;
         }
@@ -195,8 +195,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         /// <returns>The deep copy.</returns>
         public override object Clone()
         {
-            // Uses the copy constructor, so the grant date and modifier objects are shared with
-            // the source.
+            // Uses the copy constructor, which copies the grant date and modifier structs.
             return new ElementPermissionInfoExt(this);
         }
         #endregion

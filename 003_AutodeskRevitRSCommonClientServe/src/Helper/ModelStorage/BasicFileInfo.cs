@@ -155,9 +155,9 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage
          }
          catch (Exception)
          {
-            // Write failures are swallowed; the caller gets no signal whether the record was
+            // Write failures reach the caller, so a record that was not saved is not taken as
             // saved.
-            return;
+            throw;
          }
          finally
          {

@@ -262,21 +262,21 @@ namespace Autodesk.Revit.RS.Common.ClientServer.PermissionSource.FileSource
             // The reader is not disposed, since disposing it would close the shared file stream.
             BinaryReader reader = new BinaryReader(mFileStream, sPermissionFileEncoding);
 
-            // Read the first permission record in case we split ID's to make sure we still have the right file
-            ElementPermissionId headerId = new ElementPermissionId();
-            PermissionInfo headerInfo = createPermissionInfo();
-            headerId.deserialize(reader);
-            headerInfo.deserialize(reader);
-            // Verify the header
-            PermissionRecord headerPermRecord = new PermissionRecord(headerId, headerInfo);
-            // The header has to match the template for this format version; an old file opened
-            // with the wrong version fails here.
-            if (!headerPermRecord.Equals(mStandardHeaderPermRecord))
-            {
-                throw new PermissionSourceCorruptionException(mFilePath, "bad header magic");
-            }
             try
             {
+                // Read the first permission record in case we split ID's to make sure we still have the right file
+                ElementPermissionId headerId = new ElementPermissionId();
+                PermissionInfo headerInfo = createPermissionInfo();
+                headerId.deserialize(reader);
+                headerInfo.deserialize(reader);
+                // Verify the header
+                PermissionRecord headerPermRecord = new PermissionRecord(headerId, headerInfo);
+                // The header has to match the template for this format version; an old file opened
+                // with the wrong version fails here.
+                if (!headerPermRecord.Equals(mStandardHeaderPermRecord))
+                {
+                    throw new PermissionSourceCorruptionException(mFilePath, "bad header magic");
+                }
                 // Ends only at the sentinel; every other way out is an exception.
                 while (true)
                 {
