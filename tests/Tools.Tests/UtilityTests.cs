@@ -34,7 +34,8 @@ namespace Tools.Tests
                 .Add(5, TimeSpan.FromMilliseconds(300), _ => { lock (calls) calls.Add("high"); })
                 .Create(TimeSpan.FromMilliseconds(100)))
             {
-                Thread.Sleep(250);
+                // The first poll runs on the thread pool, which may start late on a busy machine.
+                SpinWait.SpinUntil(() => { lock (calls) return calls.Count > 0; }, TimeSpan.FromSeconds(5));
             }
 
             lock (calls) Assert.Equal(new[] { "high" }, calls);
