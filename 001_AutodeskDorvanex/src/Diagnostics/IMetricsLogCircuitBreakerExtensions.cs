@@ -12,7 +12,7 @@ namespace Autodesk.Dorvanex.Diagnostics
         /// <param name="circuitName">Name of the circuit breaker.</param>
         /// <param name="success">Is the Circuit Success or Failed.</param>
         public static void CountCircuitOutcome(this IMetricsLog item, string circuitName, bool success)
-            => item.Count(success ? $"{circuitName}.circuit.success" : $"{circuitName}.circuit.fail", 1);
+            => item.Count(string.Format(success ? CircuitBreakerMetrics.CircuitSuccessFormat : CircuitBreakerMetrics.CircuitFailureFormat, circuitName), 1);
 
         /// <summary>
         /// Counts the named circuit half open outcome.
@@ -20,7 +20,7 @@ namespace Autodesk.Dorvanex.Diagnostics
         /// <param name="item">Parent <see cref="IMetricsLog"/>.</param>
         /// <param name="circuitName">Name of the circuit breaker.</param>
         public static void CountCircuitHalfOpen(this IMetricsLog item, string circuitName)
-            => item.Count($"{circuitName}.circuit.halfopen", 1);
+            => item.Count(string.Format(CircuitBreakerMetrics.CircuitHalfOpenFormat, circuitName), 1);
 
         /// <summary>
         /// Counts the named circuit reset outcome.
@@ -28,7 +28,7 @@ namespace Autodesk.Dorvanex.Diagnostics
         /// <param name="item">Parent <see cref="IMetricsLog"/>.</param>
         /// <param name="circuitName">Name of the circuit breaker.</param>
         public static void CountCircuitReset(this IMetricsLog item, string circuitName)
-            => item.Count($"{circuitName}.circuit.reset", 1);
+            => item.Count(string.Format(CircuitBreakerMetrics.CircuitResetFormat, circuitName), 1);
 
         /// <summary>
         /// Counts the jobs broken count for named circuit.
@@ -36,7 +36,7 @@ namespace Autodesk.Dorvanex.Diagnostics
         /// <param name="item">Parent <see cref="IMetricsLog"/>.</param>
         /// <param name="circuitName">Name of the circuit breaker.</param>
         public static void CountCircuitBroken(this IMetricsLog item, string circuitName)
-            => item.Count($"{circuitName}.circuit.break", 1);
+            => item.Count(string.Format(CircuitBreakerMetrics.CircuitBreakFormat, circuitName), 1);
         
         /// <summary>
         /// Counts the jobs broken count for named circuit and exception.
@@ -45,7 +45,7 @@ namespace Autodesk.Dorvanex.Diagnostics
         /// <param name="circuitName">Name of the circuit breaker.</param>
         /// <param name="exceptionName">Name of the exception.</param>
         public static void CountCircuitBrokenException(this IMetricsLog item, string circuitName, string exceptionName)
-            =>  item.Count($"{circuitName}.circuit.break.ex.{exceptionName}", 1);
+            =>  item.Count(string.Format(CircuitBreakerMetrics.CircuitBreakExceptionFormat, circuitName, exceptionName), 1);
 
     }
 }

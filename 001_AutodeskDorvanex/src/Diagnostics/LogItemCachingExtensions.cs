@@ -12,7 +12,7 @@ namespace Autodesk.Dorvanex.Diagnostics
 		{
 			// The facet is registered before its fields are set, so the item always lists
 			// "caching" whenever the key and hit flag are present.
-			item.AddIncludedFacet("caching");
+			item.AddIncludedFacet(CachingFacet.FacetName);
 			item.SetCachingKey(key);
 			item.SetCachingHitOrMiss(hitOrMiss);
 		}
@@ -20,10 +20,10 @@ namespace Autodesk.Dorvanex.Diagnostics
 		/// <summary>
 		/// Indexer assignment replaces any earlier key and does not throw on a repeat.
 		/// </summary>
-		public static void SetCachingKey(this LogItem item, string key) => item.Properties["caching_key"] = key;
+		public static void SetCachingKey(this LogItem item, string key) => item.Properties[CachingFacet.Key] = key;
 
-		public static void SetCachingHitOrMiss(this LogItem item, bool hitOrMiss) => item.Properties["caching_hit"] = hitOrMiss;
+		public static void SetCachingHitOrMiss(this LogItem item, bool hitOrMiss) => item.Properties[CachingFacet.Hit] = hitOrMiss;
 
-		public static void SetCachingOperation(this LogItem item, CachingFacet.CachingOperation operation) => item.Properties["caching_operation"] = operation;
+		public static void SetCachingOperation(this LogItem item, CachingFacet.CachingOperation operation) => item.Properties[CachingFacet.Operation] = operation;
 	}
 }
