@@ -227,7 +227,6 @@ namespace Autodesk.Dorvanex.Net.Http
                                                                      CancellationToken cancellationToken)
         {
             var logItem = request.GetExecutionContext()?.GetLogItem();
-            var cancelToken = cancellationToken;
 
             // This is checked only in timed mode. Switching here makes this same request a sample.
             if (!_sampling)
@@ -237,17 +236,16 @@ namespace Autodesk.Dorvanex.Net.Http
             if (!_sampling)
             {
                 HttpResponseMessage timedResponse;
-                using (var abortCts = CancellationTokenSource.CreateLinkedTokenSource(cancelToken))
+                using (var abortCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
                 {
                     // cts cancels only the delay timer, while abortCts cancels the outgoing call.
                     // Both also follow the caller's token.
-                    using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, abortCts.Token))
+                    using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, abortCts.Token))
                     {
-                        var timeout = _minimumTimeout;
                         // The effective timeout is never below the minimum. With a 500 ms minimum,
                         // a learned 320 ms gives 500 ms and a learned 800 ms gives 800 ms.
-                        var elapsed = Math.Max((long) timeout.TotalMilliseconds, _99ThPercentile.Value);
-                        var timeoutTask = Task.Delay((int) elapsed, cts.Token);
+                        var timeoutMilliseconds = Math.Max((long) _minimumTimeout.TotalMilliseconds, _99ThPercentile.Value);
+                        var timeoutTask = Task.Delay((int) timeoutMilliseconds, cts.Token);
                         var responseTask = base.SendAsync(request, abortCts.Token);
                         if (await Task.WhenAny(timeoutTask, responseTask).ConfigureAwait(false) == responseTask)
                         {
@@ -256,7 +254,7 @@ namespace Autodesk.Dorvanex.Net.Http
                             cts.Cancel();
                             // The reported value is the timeout budget, not the measured response
                             // time.
-                            _hook.OnSuccess(MetricsName, elapsed, logItem);
+                            _hook.OnSuccess(MetricsName, timeoutMilliseconds, logItem);
                             // A response in time records a tracked event, while a timeout only
                             // bumps the total. Their ratio is the success rate checked above.
                             _timeoutRate.PerformOnCurrent(x => x.AddTrackedEvent());
@@ -264,7 +262,7 @@ namespace Autodesk.Dorvanex.Net.Http
                         }
                         else
                         {
-                            _hook.OnTimeout(MetricsName, elapsed, logItem);
+                            _hook.OnTimeout(MetricsName, timeoutMilliseconds, logItem);
                             _timeoutRate.PerformOnCurrent(x => x.IncrementTotalCount());
 
                             // In monitoring mode the timeout is recorded but the real response is
@@ -293,7 +291,7 @@ namespace Autodesk.Dorvanex.Net.Http
             }
 
             _hook.OnSample(MetricsName);
-            var callbackTask = base.SendAsync(request, cancelToken);
+            var callbackTask = base.SendAsync(request, cancellationToken);
 
             // The stopwatch starts after SendAsync has returned its task, so any synchronous part
             // of the inner call is not timed.

@@ -299,7 +299,7 @@ namespace Autodesk.Dorvanex.Net.Http
 
 			// This sets a global property, so every LogItem is affected, not just the item it is
 			// called on.
-			LogItem.GlobalProperties["origin_server"] = hostname;
+			LogItem.GlobalProperties[BaseFacet.OriginServer] = hostname;
 		}
 
 		/// <summary>
