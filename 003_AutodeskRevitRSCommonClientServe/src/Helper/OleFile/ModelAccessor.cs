@@ -34,7 +34,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
     /// the Platform SDK.  These codes are passed through
     /// ComExceptions when necessary to appropriate ModelAccess::Error.
     /// </summary>
-    public enum ComEorrCodes : uint
+    public enum ComErrorCodes : uint
     {
         /// <summary>
         /// These are HRESULT values read from COMException.ErrorCode, cast to uint. The high bit

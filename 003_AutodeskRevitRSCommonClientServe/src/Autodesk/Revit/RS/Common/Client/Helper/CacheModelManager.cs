@@ -413,14 +413,14 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                     int entryLen = guidLen + sizeof(long);
 
                     // the first four byte is the starting version number
-                    int num = br.ReadInt32();
+                    int startingVersion = br.ReadInt32();
 
                     // since we only write out if there is a new version number, nonContiguousCount means the total number of versions by not taking into
                     // account the gap due to change number from delete; and it should be same as i.
                     long nonContiguousCount = (streamMeta.Length - streamMeta.Position) / entryLen;
 
                     // last entry in the file should contain the max version number
-                    int maxNum = (int)(num + nonContiguousCount - 1);
+                    int maxNum = (int)(startingVersion + nonContiguousCount - 1);
                     // Seeks to the last entry. With base 5 and 3 entries, the last is version 7 at
                     // byte 4 + 2 * 24 = 52.
                     streamMeta.Seek(sizeof(int) + (nonContiguousCount - 1) * entryLen, SeekOrigin.Begin);

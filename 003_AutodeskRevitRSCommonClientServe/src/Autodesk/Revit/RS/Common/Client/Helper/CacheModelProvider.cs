@@ -74,20 +74,20 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                 using (var br = new BinaryReader(streamMeta))
                 {
                     // the first four byte is the starting version number
-                    int num0 = br.ReadInt32();
+                    int startingVersion = br.ReadInt32();
 
                     // Sorting the versions lets the loop stop at the first one beyond the end of
                     // the file, since all later ones are beyond it too.
                     var sortedVersions = new List<int>(versionNumbers);
                     sortedVersions.Sort();
 
-                    foreach (var num in sortedVersions)
+                    foreach (var versionNumber in sortedVersions)
                     {
                         // Entry position is the 4-byte header plus 24 bytes per version after the
                         // base. With base 5, version 7 is at 4 + 2 * 24 = 52.
                         // Versions below the base are not in the file.
-                        if (num < num0) continue;
-                        long i = (num - num0) * entryLen + sizeof(int);
+                        if (versionNumber < startingVersion) continue;
+                        long i = (versionNumber - startingVersion) * entryLen + sizeof(int);
                         if (i + guidLen >= streamMeta.Length)
                         {
                             // reach end of meta file, stop
@@ -97,9 +97,9 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
 
                         Guid id = new Guid(br.ReadBytes(guidLen));
 
-                        localMap[num] = new CacheModelVersion
+                        localMap[versionNumber] = new CacheModelVersion
                         {
-                            Number = num,
+                            Number = versionNumber,
                             Guid = id,
                             ResourceNames = null
                         };

@@ -88,8 +88,7 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                 {
                     // OpenOrCreate creates an empty file if none exists, which is why callers
                     // check File.Exists first.
-                    var stream = File.Open(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read);
-                    return stream;
+                    return File.Open(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read);
                 }
                 catch (Exception)
                 {
@@ -114,8 +113,7 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                 {
                     // FileShare.None blocks all other openers until this stream is closed; callers
                     // get null if every retry fails.
-                    var stream = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                    return stream;
+                    return File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                 }
                 catch (Exception)
                 {
