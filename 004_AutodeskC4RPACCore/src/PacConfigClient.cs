@@ -12,7 +12,7 @@ namespace Autodesk.C4R.PAC.Core
         /// <summary>
         /// Logger used by this class.
         /// </summary>
-        private static readonly LocalLogger jLogger = new LocalLogger();
+        private static readonly LocalLogger logger = new LocalLogger();
 
         /// <summary>
         /// The PAC configuration client.
@@ -57,8 +57,8 @@ namespace Autodesk.C4R.PAC.Core
             // A null Uri selects the local settings file; otherwise settings come from the
             // settings service at that Uri.
             rvtCloudSettingsWrapper = (null == mPacConfigClientSettingsUri) ?
-                new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsFileAccessor(jLogger))
-                : new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsServiceAccessor(jLogger, mPacConfigClientSettingsUri));
+                new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsFileAccessor(logger))
+                : new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.CreateRevitConfigSettingsServiceAccessor(logger, mPacConfigClientSettingsUri));
             // Loads the configuration eagerly; unlike Refresh, the outcome is not checked, so this
             // wrapper is kept even if loading failed.
             rvtCloudSettingsWrapper.GetRevitConfiguration();
@@ -116,7 +116,7 @@ namespace Autodesk.C4R.PAC.Core
             return rvtCloudSettingsWrapper.GetPubNubOrigin();
         }
 
-        private static object syncRoot2 = new Object();
+        private static object refreshSyncRoot = new Object();
 
         /// <summary>
         /// Refreshes the RVT Config Settings so that they make use of the proper
@@ -127,7 +127,7 @@ namespace Autodesk.C4R.PAC.Core
         {
             // Serializes concurrent refreshes so two reloads cannot both dispose and replace the
             // same wrapper.
-            lock (syncRoot2)
+            lock (refreshSyncRoot)
             {
                 // This local shadows the field, so the field is reached through this. below; the
                 // new wrapper stays local until its configuration has loaded.
@@ -137,9 +137,9 @@ namespace Autodesk.C4R.PAC.Core
                 // on Init having run.
                 rvtCloudSettingsWrapper = (null == mPacConfigClientSettingsUri) ?
                     new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.
-                    CreateRevitConfigSettingsFileAccessor(jLogger))
+                    CreateRevitConfigSettingsFileAccessor(logger))
                     : new RevitCloudClientSettingsWrapper(RevitCloudClientSettingsWrapper.
-                    CreateRevitConfigSettingsServiceAccessor(jLogger, mPacConfigClientSettingsUri));
+                    CreateRevitConfigSettingsServiceAccessor(logger, mPacConfigClientSettingsUri));
 
                 rvtCloudSettingsWrapper.GetRevitConfiguration();
 

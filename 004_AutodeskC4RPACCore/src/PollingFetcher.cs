@@ -35,7 +35,7 @@ namespace Autodesk.C4R.PAC.Core
 	/// </summary>
 	public class PollingFetcher : IPollingFetcher
 	{
-		#region Memeber variables
+		#region Member variables
 		/// <summary>
 		/// At most two resource downloads run at the same time for each version.
 		/// </summary>
@@ -524,17 +524,16 @@ namespace Autodesk.C4R.PAC.Core
 					{
 						sessionToken.ModelVersionUrn = underlyingVersionUrn.Value;
 					}
-					var loc = new Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.ModelLocation(string.Empty, string.Empty, ModelLocationType.Temporary, cacheMetadata.Region);
-					sessionToken.ModelLocation = loc;
+					sessionToken.ModelLocation = new Autodesk.Revit.RS.Common.ClientServer.DataContract.Model.ModelLocation(string.Empty, string.Empty, ModelLocationType.Temporary, cacheMetadata.Region);
 
 					// Each resource starts as OK. Only FETCH_SUCCESS counts as retrieved in the
 					// final check, so a resource the batch never completes fails the version.
 					resourceResults.TryAdd(kvp.Key, PacStatusCode.OK);
 
 					//check if the file is already present in the episode folder
-					var tmpFile = new System.IO.DirectoryInfo(locationsThatNeedResourceFile[0]);
-					var episodeDir = System.IO.Path.Combine(tmpFile.Parent.FullName, episodeGuid.GUIDValue.GUID.ToString(), tmpFile.Name);
-					if (!System.IO.File.Exists(episodeDir))
+					var resourceFile = new System.IO.DirectoryInfo(locationsThatNeedResourceFile[0]);
+					var episodeFile = System.IO.Path.Combine(resourceFile.Parent.FullName, episodeGuid.GUIDValue.GUID.ToString(), resourceFile.Name);
+					if (!System.IO.File.Exists(episodeFile))
 					{
 						//add it to the list of items to download
 						resourcesToDownload.Add(new ResourceDownload.ResourceToDownload()
@@ -548,7 +547,7 @@ namespace Autodesk.C4R.PAC.Core
 					else
 					{
 						resourceResults[kvp.Key] = PacStatusCode.FETCH_SUCCESS;
-						_context.GetLogger().Info($"Resource {episodeDir} already exists. Skip download.");
+						_context.GetLogger().Info($"Resource {episodeFile} already exists. Skip download.");
 					}
 				}
 				catch (Exception ex)

@@ -3,17 +3,17 @@ using System.Collections.Concurrent;
 
 namespace Autodesk.C4R.PAC.Core
 {
-    public class Unsubscriber<ActivityInfo> : IDisposable
+    public class Unsubscriber<T> : IDisposable
     {
         /// <summary>
         /// This dictionary is shared with the publisher, so a removal here stops delivery to this
         /// observer.
         /// </summary>
-        ConcurrentDictionary<Guid, IObserver<ActivityInfo>> observers;
+        ConcurrentDictionary<Guid, IObserver<T>> observers;
         Guid key;
         bool disposed;
 
-        public Unsubscriber(ConcurrentDictionary<Guid, IObserver<ActivityInfo>> observers,
+        public Unsubscriber(ConcurrentDictionary<Guid, IObserver<T>> observers,
             Guid key)
         {
             this.observers = observers;
@@ -41,7 +41,7 @@ namespace Autodesk.C4R.PAC.Core
             }
             if (disposing)
             {
-                IObserver<ActivityInfo> particularObserver;
+                IObserver<T> particularObserver;
                 // TryRemove does not throw if the key is already gone, so disposing after another
                 // removal is harmless.
                 observers.TryRemove(key, out particularObserver);

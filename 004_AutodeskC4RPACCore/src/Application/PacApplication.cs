@@ -7,6 +7,7 @@ using Autodesk.C4R.PAC.Core.Polling.EventSources;
 using Autodesk.C4R.PAC.Core.Polling.EventSources.AdjustableIntervalEventSource;
 using Autodesk.C4R.PAC.Core.Polling.EventSources.PubnubEventSource;
 using Autodesk.Dorvanex.Net;
+using Autodesk.Dorvanex.Diagnostics;
 using System;
 
 
@@ -79,8 +80,8 @@ namespace Autodesk.C4R.PAC.Core.Application
 
             Dictionary<string, object> properties = new Dictionary<string, object>()
             {
-                {"consumer_src", "PAC" },
-                {"context_tenant", $"PAC-{assemblyVersion}" },
+                {BaseFacet.ConsumerSource, "PAC" },
+                {BaseFacet.ContextTenant, $"PAC-{assemblyVersion}" },
                 {C4RClientApplication.EndpointProperty, endpoint },
                 {C4RClientApplication.MultiRegionEndpointsProperty, multiRegionEndpoints },
 

@@ -238,13 +238,13 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
 
             // The timer fires once because AutoReset is false, so only one retry is made after the
             // first attempt fails.
-            Timer _subscribeTimer = new Timer()
+            Timer subscribeTimer = new Timer()
             {
                 AutoReset = false,
                 Interval = retryInterval
             };
 
-            _subscribeTimer.Elapsed += (sender, e) =>
+            subscribeTimer.Elapsed += (sender, e) =>
             {
                 _logger.Debug($"One more attempt to subscripe { modelGuid } to Pubnub");
                 SubscribeModel(modelGuid);
@@ -252,7 +252,7 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
 
             if (!SubscribeModel(modelGuid))
             {
-                _subscribeTimer.Start();
+                subscribeTimer.Start();
             }
         }
     }

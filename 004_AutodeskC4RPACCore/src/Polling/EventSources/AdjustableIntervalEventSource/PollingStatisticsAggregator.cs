@@ -50,10 +50,10 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.AdjustableIntervalEventSour
 
                 // The frequency can only rise here. It is lowered again only at the next hourly
                 // rollover.
-                if (_modelGuidSwcFrequencyMap.TryGetValue(modelGuid, out int par))
+                if (_modelGuidSwcFrequencyMap.TryGetValue(modelGuid, out int frequency))
                 {
                     int swcCountHour = _modelGuidHourSwcMap[modelGuid][_lastTimeUpdatedModels.Hour];
-                    if (swcCountHour > par)
+                    if (swcCountHour > frequency)
                     {
                         _modelGuidSwcFrequencyMap[modelGuid] = swcCountHour;
                         _logger.Debug($"UpdateModelSwcStatistics - For Model {modelGuid} frequency value set to {swcCountHour}");
@@ -97,7 +97,7 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.AdjustableIntervalEventSour
                 // Example: counts of 4 and 7 in the last two hours average to 5. If the earlier
                 // hour had 0, a count of 4 becomes round(6.0), which is 6.
                 swcCountHourAvg = kv.Value[pastHourPrev] != 0
-                    ? (int)((kv.Value[pastHour] + kv.Value[pastHourPrev]) / 2)
+                    ? (kv.Value[pastHour] + kv.Value[pastHourPrev]) / 2
                     : (int)Math.Round(kv.Value[pastHour] * 1.5);
 
                 _modelGuidSwcFrequencyMap[kv.Key] = swcCountHourAvg;
