@@ -13,7 +13,7 @@ namespace Autodesk.Revit.Config.Client
     {
         #region Private Data Member
 
-        private readonly HttpClient mhttpClient;
+        private readonly HttpClient mHttpClient;
 
         // Flag: Has Dispose already been called?
         bool disposedValue = false;
@@ -33,7 +33,7 @@ namespace Autodesk.Revit.Config.Client
                 throw new ArgumentNullException(nameof(httpClient));
             }
 
-            mhttpClient = httpClient;
+            mHttpClient = httpClient;
         }
 
         #endregion
@@ -48,7 +48,7 @@ namespace Autodesk.Revit.Config.Client
         /// <returns>Task</returns>
         public Task<HttpResponseMessage> GetAsync(Uri requestUri, CancellationToken cancellationToken = default)
         {
-            return mhttpClient.GetAsync(requestUri, cancellationToken);
+            return mHttpClient.GetAsync(requestUri, cancellationToken);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Autodesk.Revit.Config.Client
                 // The stored response is disposed along with the client, so any response read
                 // after Dispose is no longer usable.
                 HttpResult?.Dispose();
-                mhttpClient?.Dispose();
+                mHttpClient?.Dispose();
 
                 // The flag is set only when disposing is true, so a call with false leaves both
                 // objects alive and a later Dispose(true) still releases them.

@@ -175,7 +175,7 @@ namespace Autodesk.Revit.Config.Client
                     if (!mEndpointsUriCacheForLogging.Keys.Contains(endpointKey) ||
                         (mEndpointsUriCacheForLogging.Keys.Contains(endpointKey) && mEndpointsUriCacheForLogging[endpointKey] != endpointUri.ToString()))
                     {
-                        mEndpointsUriCacheForLogging[geoRegionName + ":" + servicename] = endpointUri.ToString();
+                        mEndpointsUriCacheForLogging[endpointKey] = endpointUri.ToString();
                         triggerLog = true;
                     }
 
@@ -375,14 +375,13 @@ namespace Autodesk.Revit.Config.Client
 
         private static EndpointElement ConvertToEndpointElement(Endpoint ep)
         {
-            var endpointUrl = new EndpointElement
+            return new EndpointElement
             {
                 Host = ep.Host,
                 Scheme = ep.Scheme,
                 Port = ep.Port ?? -1,
                 Path = ep.Path
             };
-            return endpointUrl;
         }
 
         #endregion

@@ -215,15 +215,15 @@ namespace Autodesk.Revit.Config.Client
                 }
 
                 return toRetry;
-            }).WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) + TimeSpan.FromMilliseconds(jitterer.Next(0, 1000)), onRetry: (delg, ts, context) =>
+            }).WaitAndRetryAsync(5, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)) + TimeSpan.FromMilliseconds(jitterer.Next(0, 1000)), onRetry: (outcome, ts, context) =>
             {
-                String webExceptionStatusCode = (delg.Result != null) ? delg.Result.GetHttpResponse().StatusCode.ToString() : String.Empty;
+                String webExceptionStatusCode = (outcome.Result != null) ? outcome.Result.GetHttpResponse().StatusCode.ToString() : String.Empty;
 
                 // Need to know that OK state code includes check sum validation as well.
-                var statuscode = (delg.Result != null) && (webExceptionStatusCode == HttpStatusCode.OK.ToString()) && validateChecksum ? "Succeed" : "Failed" + (delg.Exception != null ? " for exception" : "");
+                var checkSumStatus = (outcome.Result != null) && (webExceptionStatusCode == HttpStatusCode.OK.ToString()) && validateChecksum ? "Succeed" : "Failed" + (outcome.Exception != null ? " for exception" : "");
 
                 mLog?.LogMessage($"Get Service Settings Retry: Correlation {context.CorrelationId}" +
-                    $", HttpStatusCode {webExceptionStatusCode}, CheckSum {statuscode}, Exception {Utils.GetExceptionMessage(delg.Exception)}, Timespan {ts}");
+                    $", HttpStatusCode {webExceptionStatusCode}, CheckSum {checkSumStatus}, Exception {Utils.GetExceptionMessage(outcome.Exception)}, Timespan {ts}");
             });
         }
 
