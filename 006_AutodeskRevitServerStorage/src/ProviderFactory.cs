@@ -34,9 +34,9 @@ namespace Autodesk.RevitServer.Storage
 
 
             // An absent element or a blank provider value falls back to "fileSystem" below.
-            DefaultProviderElement defa = storageSection.DefaultProvider;
-            if (defa != null)
-                DefaultProvider = defa.Provider;
+            DefaultProviderElement defaultProviderElement = storageSection.DefaultProvider;
+            if (defaultProviderElement != null)
+                DefaultProvider = defaultProviderElement.Provider;
 
             if (string.IsNullOrWhiteSpace(DefaultProvider))
                 DefaultProvider = "fileSystem";

@@ -110,12 +110,12 @@ namespace Autodesk.RevitServer.Storage.S3
             Guard.IsNullOrWhiteSpace(tag, "tag");
 
             value = null;
-            if (tag == "DataLocation")
+            if (tag == MetadataTags.DataLocation)
             {
                 value = StorageConfiguration.Section.S3.Region.BucketName;
                 return true;
             }
-            if (tag == "Region")
+            if (tag == MetadataTags.Region)
             {
                 value = StorageConfiguration.Section.S3.Region.SystemName;
                 return true;
@@ -346,7 +346,7 @@ namespace Autodesk.RevitServer.Storage.S3
                         // can be traced.
                         cfId = ExtractCFID(responseInternal);
                         Log.DebugFormat("GetFileAsync (HTTP): Correlation Id = {0}, Uri = {1}, Status code on HEADER retrieval = {2} (Success = 200-299), CFID = {3}",
-                            correlationId, request.Uri, responseInternal.StatusCode, ExtractCFID(responseInternal));
+                            correlationId, request.Uri, responseInternal.StatusCode, cfId);
                         // A non-success status skips the download and checks and is returned as
                         // is. EnsureSuccessStatusCode below then turns it into an
                         // HttpRequestException.
@@ -878,14 +878,14 @@ namespace Autodesk.RevitServer.Storage.S3
             AWSCredentials credentials;
             // Temporary credentials, region and bucket from request metadata override the
             // configured values one by one.
-            bool retrievedCredentialsFromRequest = MetadataTags.TryGetValue(request, "TemporaryCredentials", out credentials);
+            bool retrievedCredentialsFromRequest = MetadataTags.TryGetValue(request, MetadataTags.TemporaryCredentials, out credentials);
             if (!retrievedCredentialsFromRequest)
             {
                 credentials = GetCredentialsFromConfig();
             }
 
             string systemName;
-            if (!MetadataTags.TryGetValue(request, "Region", out systemName))
+            if (!MetadataTags.TryGetValue(request, MetadataTags.Region, out systemName))
             {
                 systemName = StorageConfiguration.Section.S3.Region.SystemName;
             }
@@ -894,17 +894,16 @@ namespace Autodesk.RevitServer.Storage.S3
             // the garbage collector.
             // A configured service URL (an S3-compatible server) replaces the region's AWS endpoint.
             var serviceUrl = StorageConfiguration.Section.S3.Region.ServiceUrl;
-            var s3Client = string.IsNullOrEmpty(serviceUrl)
+            return string.IsNullOrEmpty(serviceUrl)
                 ? new AmazonS3Client(credentials, RegionEndpoint.GetBySystemName(systemName))
                 : new AmazonS3Client(credentials, new AmazonS3Config { ServiceURL = serviceUrl, ForcePathStyle = true, AuthenticationRegion = systemName });
-            return s3Client;
         }
 
         private string GetBucketName(IRequest request)
         {
             string bucketName;
 
-            bool retrievedBucketFromRequest = MetadataTags.TryGetValue(request, "DataLocation", out bucketName);
+            bool retrievedBucketFromRequest = MetadataTags.TryGetValue(request, MetadataTags.DataLocation, out bucketName);
             if (!retrievedBucketFromRequest)
             {
                 bucketName = StorageConfiguration.Section.S3.Region.BucketName;
