@@ -50,7 +50,7 @@ namespace ZenveVia.Common.Tools
         /// <summary>
         /// UnspecifiedName and this Name must stay the same text.
         /// </summary>
-        private static readonly OsVersion UnspecifiedVersion = new OsVersion("Unspecified OS", 0, 0, 0);
+        private static readonly OsVersion UnspecifiedVersion = new OsVersion(UnspecifiedName, 0, 0, 0);
         private const string UnspecifiedName = "Unspecified OS";
 
         public class OsVersion

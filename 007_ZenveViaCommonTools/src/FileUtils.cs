@@ -92,10 +92,10 @@ namespace ZenveVia.Common.Tools
 			var files = dir.GetFiles();
 			foreach (var file in files)
 			{
-				var temppath = Path.Combine(destDirName, file.Name);
+				var destPath = Path.Combine(destDirName, file.Name);
 				// Existing target files are not overwritten and throw, which stops the copy
 				// part-way.
-				file.CopyTo(temppath, false);
+				file.CopyTo(destPath, false);
 			}
 
 			// If copying subdirectories, copy them and their contents to new location.
@@ -104,8 +104,8 @@ namespace ZenveVia.Common.Tools
 				var dirs = dir.GetDirectories();
 				foreach (var subdir in dirs)
 				{
-					var temppath = Path.Combine(destDirName, subdir.Name);
-					CopyDirectory(subdir.FullName, temppath, true);
+					var destPath = Path.Combine(destDirName, subdir.Name);
+					CopyDirectory(subdir.FullName, destPath, true);
 				}
 			}
 		}
@@ -344,18 +344,18 @@ namespace ZenveVia.Common.Tools
                 {
                     // When a locking process is found, the error names it; otherwise the original
                     // exception is kept.
-                    var process = FileLockerUtil.WhoIsLockingSafe(filePath, out _);
-                    lastException = process != null
+                    var lockingProcesses = FileLockerUtil.WhoIsLockingSafe(filePath, out _);
+                    lastException = lockingProcesses != null
                         ? new Exception(
-                            $"Can't delete the '{filePath}' file. It is locked by the process '{string.Join(", ", process.Select(p => $"[{p.Id}]{p.ProcessName}"))}'")
+                            $"Can't delete the '{filePath}' file. It is locked by the process '{string.Join(", ", lockingProcesses.Select(p => $"[{p.Id}]{p.ProcessName}"))}'")
                         : e;
                 }                
                 catch (UnauthorizedAccessException e)
                 {
-                    var process = FileLockerUtil.WhoIsLockingSafe(filePath, out _);
-                    lastException = process != null
+                    var lockingProcesses = FileLockerUtil.WhoIsLockingSafe(filePath, out _);
+                    lastException = lockingProcesses != null
                         ? new Exception(
-                            $"Can't delete the '{filePath}' file. It is locked by the process '{string.Join(", ", process.Select(p => $"[{p.Id}]{p.ProcessName}"))}'")
+                            $"Can't delete the '{filePath}' file. It is locked by the process '{string.Join(", ", lockingProcesses.Select(p => $"[{p.Id}]{p.ProcessName}"))}'")
                         : e;
                 }                
                 catch (Exception e)

@@ -230,8 +230,8 @@ namespace ZenveVia.Common.Tools
                 using (var found = searcher.Get())
                 foreach (var o in found)
                 {
-                    var objectc = (System.Management.ManagementObject)o;
-                    KillProcessTreeInternal(Convert.ToInt32(objectc["ProcessID"]), null);
+                    var childProcess = (System.Management.ManagementObject)o;
+                    KillProcessTreeInternal(Convert.ToInt32(childProcess["ProcessID"]), null);
                 }
             }
             catch (Exception e)

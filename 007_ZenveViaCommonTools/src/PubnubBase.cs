@@ -50,7 +50,7 @@ namespace ZenveVia.Common.Tools
             }
         }
 
-        private void PubnubStatusHandler(PubnubApi.Pubnub pubnub1, PNStatus pnStatus)
+        private void PubnubStatusHandler(PubnubApi.Pubnub pubnub, PNStatus pnStatus)
         {
             this.pubnubLogger.Write($"Pubnub status changed: {pnStatus.StatusCode}, Pubnub uuid: {pnStatus.Uuid}, Operation: {pnStatus.Operation}, category: {pnStatus.Category}", Splat.LogLevel.Info);
             if (pnStatus.Error)

@@ -28,7 +28,7 @@ namespace ZenveVia.Common.Tools.Logging
         private readonly RollbarClient client;
         private const int MaxAllowedEventsInHour = 10;
         private ConcurrentDictionary<int, int> eventCountMap = new ConcurrentDictionary<int, int>();
-        private int actualeventMapHour = DateTime.Now.Hour;
+        private int actualEventMapHour = DateTime.Now.Hour;
 
         public RollbarSink(string accessToken,
             string environment,
@@ -71,13 +71,13 @@ namespace ZenveVia.Common.Tools.Logging
                 return;
 
             // Rollover is keyed on the local hour of day (0–23) only.
-            if (DateTime.Now.Hour != actualeventMapHour)
+            if (DateTime.Now.Hour != actualEventMapHour)
             {
                 // On rollover, counts below the cap are dropped and counts at the cap are kept, so
                 // those keys stay suppressed.
                 eventCountMap = new ConcurrentDictionary<int, int>(eventCountMap
                     .Where(p => p.Value >= MaxAllowedEventsInHour));
-                actualeventMapHour = DateTime.Now.Hour;
+                actualEventMapHour = DateTime.Now.Hour;
             }
 
             eventCountMap.AddOrUpdate(hash, 1, (key, count) => count + 1);

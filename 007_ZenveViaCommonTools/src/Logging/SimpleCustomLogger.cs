@@ -29,8 +29,7 @@ namespace ZenveVia.Common.Tools.Logging
             // Text before the first dot of the entry assembly file name, e.g. "Agent.Service.exe"
             // gives "Agent".
             var assemblyName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
-            var name = assemblyName.Split('.').FirstOrDefault();
-            return name;
+            return assemblyName.Split('.').FirstOrDefault();
         }
 
         /// <param name="message">The message.</param>
