@@ -15,7 +15,7 @@ namespace Autodesk.Dorvanex.Net.Http
         private string _accessToken;
         private readonly string _host;
         private DateTime? _tokenExpirationTime;
-        private TaskCompletionSource<int> _src;
+        private TaskCompletionSource<int> _refreshCompletionSource;
 
         public OAuth2RequestSigner()
         {
@@ -65,7 +65,7 @@ namespace Autodesk.Dorvanex.Net.Http
 
             if (acquired)
             {
-                _src = new TaskCompletionSource<int>();
+                _refreshCompletionSource = new TaskCompletionSource<int>();
                 try
                 {
                     // The configured host wins. The backup host is used only when the signer was
@@ -82,15 +82,15 @@ namespace Autodesk.Dorvanex.Net.Http
                     // The result is set in finally so that waiting callers are released even when
                     // token retrieval throws. The exception reaches only the caller that ran the
                     // refresh.
-                    _src.SetResult(1);
-                    _src = null;
+                    _refreshCompletionSource.SetResult(1);
+                    _refreshCompletionSource = null;
                     _refreshSem.Release();
                 }
             }
 
             // A caller that lost the race before the winner set the source waits until the winner
             // releases the semaphore.
-            if (!acquired && _src == null)
+            if (!acquired && _refreshCompletionSource == null)
             {
                 await _refreshSem.WaitAsync().ConfigureAwait(false);
                 _refreshSem.Release();
@@ -98,7 +98,7 @@ namespace Autodesk.Dorvanex.Net.Http
 
             // A caller that lost the race waits on the refresh in progress. If the refresh has
             // already finished and cleared the source, it continues at once.
-            await (_src?.Task ?? Task.FromResult(0)).ConfigureAwait(false);
+            await (_refreshCompletionSource?.Task ?? Task.FromResult(0)).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -50,24 +50,23 @@ namespace Autodesk.Dorvanex.Net.Http
         public static long CalculatePercentile(int percentile, IEnumerable<PercentileEntry> entries)
         {
             var entryArray = entries.ToArray();
-            var totalCount = entryArray.Aggregate(0, (i, entry) => i += entry.Count);
+            var totalCount = entryArray.Aggregate(0, (i, entry) => i + entry.Count);
 
             var mergedEnumerator = GetMergedEnumerator(entryArray);
             // Counts down from the largest values. For the 95th percentile of 200 samples, the
             // benchmark is 10, so the result is the bucket where the running count reaches 10.
             var benchmark = Math.Round((100 - percentile) * 0.01 * totalCount, MidpointRounding.AwayFromZero);
             var counted = 0;
-            // Stays long.MaxValue when there are no entries.
-            var result = long.MaxValue;
             foreach (var entry in mergedEnumerator)
             {
                 if (counted + entry.Value >= benchmark)
                 {
-                    return result = entry.Key;
+                    return entry.Key;
                 }
                 counted += entry.Value;
             }
-            return result;
+            // long.MaxValue when there are no entries.
+            return long.MaxValue;
         }
 
         /// <summary>

@@ -59,8 +59,7 @@ namespace Autodesk.Dorvanex.Net.Http
                 // Resume discards old entries and pending operations so that statistics from
                 // before Stop do not mix with new ones.
                 _buffer.Clear();
-                Action<T> foo;
-                while (_actions.TryDequeue(out foo)) ;
+                while (_actions.TryDequeue(out _)) ;
                 _timer.Change(_period, _period);
                 HasValue = false;
                 Value = default(U);
