@@ -13,14 +13,14 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
     /// <summary>
     /// Add a new model to be monitored for ModelChanged events
     /// </summary>
-    /// <param name="activityInfo">Current model that will be monitored for new SWCs</param>
-    void AddModel(Guid activityInfo);
+    /// <param name="modelGuid">Current model that will be monitored for new SWCs</param>
+    void AddModel(Guid modelGuid);
 
     /// <summary>
     /// Remove a model from the list of models to be monitored
     /// </summary>
-    /// <param name="activityInfo">Model no longer being monitored for events</param>
-    void RemoveModel(Guid activityInfo);
+    /// <param name="modelGuid">Model no longer being monitored for events</param>
+    void RemoveModel(Guid modelGuid);
 
     /// <summary>
     /// Get a list of models being monitored along with their polling states
@@ -31,8 +31,8 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources
     /// <summary>
     /// Force an early check for new SWC events for a given model
     /// </summary>
-    /// <param name="activityInfo">Specific model to check for new SWCs</param>
-    void FlushModelActivity(Guid activityInfo);
+    /// <param name="modelGuid">Specific model to check for new SWCs</param>
+    void FlushModelActivity(Guid modelGuid);
 
     /// <summary>
     /// Makes this instance of model activity event source resume listening for events.

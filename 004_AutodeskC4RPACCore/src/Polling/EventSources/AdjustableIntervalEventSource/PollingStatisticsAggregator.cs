@@ -115,17 +115,17 @@ namespace Autodesk.C4R.PAC.Core.Polling.EventSources.AdjustableIntervalEventSour
             {
                 case 0:
                 case 1:
-                    return 60;
+                    return (int)ModelPollingInterval.Every60mins;
                 case int x when (x >= 2 && x <= 4):
-                    return 20;
+                    return (int)ModelPollingInterval.Every20mins;
                 case int x when (x >= 5 && x <= 9):
-                    return 10;
+                    return (int)ModelPollingInterval.Every10mins;
                 case int x when (x >= 10 && x <= 19):
-                    return 5;
+                    return (int)ModelPollingInterval.Every5mins;
                 case int x when (x >= 20):
-                    return 2;
+                    return (int)ModelPollingInterval.Every2mins;
                 default:
-                    return 5;
+                    return (int)ModelPollingInterval.Every5mins;
             }
         }
 
