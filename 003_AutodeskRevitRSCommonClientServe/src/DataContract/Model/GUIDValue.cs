@@ -147,16 +147,16 @@ namespace Autodesk.Revit.RS.Common.ClientServer.DataContract.Model
         {
             // This compares a struct, which is never null, so the check never returns here.
             if (other == null) return 1;
-            byte[] ocGUIDBytes = mGuid.ToByteArray();
+            byte[] thisGUIDBytes = mGuid.ToByteArray();
             byte[] otherGUIDBytes = other.GUID.ToByteArray();
             // Compares bytes in ToByteArray order, not in Guid.CompareTo order, so the resulting
             // sort can differ from global::System.Guid ordering. The difference of two bytes lies between
             // -255 and 255.
             for (int ii = 0; ii < GUIDBufferLength; ii++)
             {
-                if (ocGUIDBytes[ii] != otherGUIDBytes[ii])
+                if (thisGUIDBytes[ii] != otherGUIDBytes[ii])
                 {
-                    return ocGUIDBytes[ii] - otherGUIDBytes[ii];
+                    return thisGUIDBytes[ii] - otherGUIDBytes[ii];
                 }
             }
 

@@ -81,11 +81,11 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
          {
             throw;
          }
-         OleStorage org = new OleStorage(storage, subStorageName);
+         OleStorage subStorage = new OleStorage(storage, subStorageName);
          // Caching here lets Dispose release the child, but CreateSubStorage does not consult the
          // cache, so creating the same name twice adds two entries.
-         mSubStorages.Add(org);
-         return org;
+         mSubStorages.Add(subStorage);
+         return subStorage;
       }
 
       /// <summary>
@@ -255,7 +255,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
             try
             {
                // The value 2 is passed as the commit flag; OleStream.Commit passes the same value.
-               mCOMStorage.Commit(2u);
+               mCOMStorage.Commit((uint)STGC.STGC_ONLYIFCURRENT);
             }
             catch (COMException e)
             {

@@ -114,7 +114,7 @@ namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
          {
             try
             {
-               mCOMStream.Commit(2);
+               mCOMStream.Commit((int)STGC.STGC_ONLYIFCURRENT);
             }
             catch (COMException e)
             {

@@ -1,18 +1,3 @@
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices.ComTypes;
-using System;
-using Autodesk.Revit.RS.Common.ClientServer.DataContract.Locks;
-using Autodesk.Dorvanex;
-using Autodesk.Dorvanex.Diagnostics;
-using Autodesk.Dorvanex.Configuration;
-using Autodesk.Revit.RS.Common.ClientServer.Helper.Exceptions;
-using System.ServiceModel;
-using System.ServiceModel.Description;
-using System.ServiceModel.Channels;
-using Autodesk.Revit.RS.Common.ClientServer.DataContract.Model;
-using Autodesk.Revit.RS.Common.ClientServer.Helper.ModelStorage;
-using Autodesk.Revit.RS.Common.Client.Helper;
-
 namespace Autodesk.Revit.RS.Common.ClientServer.Helper.OleFile
 {
     /// <summary>

@@ -373,7 +373,7 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
             // The binder only allows string lists and strings, so unexpected types in the file
             // throw instead of being created.
             fmt.Binder = new ResourceNamesBinder();
-            List<string> obsoleteMarsFiles = new List<string>();
+            List<string> resourcePaths = new List<string>();
             while (streamRes.Position < streamRes.Length)
             {
                 List<string> files = fmt.Deserialize(streamRes) as List<string>;
@@ -386,12 +386,12 @@ namespace Autodesk.Revit.RS.Common.Client.Helper
                 {
                     foreach (string location in mCacheModelLocations)
                     {
-                        obsoleteMarsFiles.Add(Path.Combine(location, file));
+                        resourcePaths.Add(Path.Combine(location, file));
                     }
                 }
             }
 
-            return obsoleteMarsFiles;
+            return resourcePaths;
         }
 
         /// <summary>
