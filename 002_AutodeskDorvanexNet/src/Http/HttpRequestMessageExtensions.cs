@@ -55,9 +55,9 @@ namespace Autodesk.Dorvanex.Net.Http
         public static string GetRequestName(this HttpRequestMessage request)
         {
             string name = null;
-            if (request.Properties.TryGetValue(HttpRequestNameProperty, out object context))
+            if (request.Properties.TryGetValue(HttpRequestNameProperty, out object value))
             {
-                name = context as string;
+                name = value as string;
             }
 
             return name;
